@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Reflection;
 using System.IO;
@@ -122,10 +123,8 @@ namespace TalviTec.MediaDEPO.Author.Encode
 		/// <returns>フォルダパス</returns>
 		private string GetCurrentFolder()
 		{
-			// CodeBase is a URI; the directory part starts with the "file:\" prefix once
-			// GetDirectoryName turns slashes into backslashes, so that many characters are cut off
-			// to leave a local path.
-			return Path.GetDirectoryName(Assembly.GetAssembly(typeof(AbstractProfileViewer)).CodeBase).Substring("file:\\".Length);
+			// CodeBase is a URI; its local path is the assembly file, whose folder is returned.
+			return Path.GetDirectoryName(new Uri(Assembly.GetAssembly(typeof(AbstractProfileViewer)).CodeBase).LocalPath);
 		}
 
 		/// <summary>

@@ -301,6 +301,43 @@ namespace TalviTec.MediaDEPO.Author.ProjectDataManager
 			return Substring(note, PAGE_NOTE_MAX_LENGTH);
 		}
 
+		/// <summary>
+		/// ページ画像から大(800x600)と小(160x120)の画像を作成し、ページのURLとサイズに設定する
+		/// </summary>
+		protected void SetPageImages(SyncPageOption page, string pageImagePath)
+		{
+			string largeName = null;
+			int largeWidth = 0;
+			int largeHeight = 0;
+			CreateImage(pageImagePath, 800, 600, ref largeName, ref largeWidth, ref largeHeight);
+			page.LargeThumbnailURL = DestinationFolderName + "/" + largeName;
+			page.Width = largeWidth;
+			page.Height = largeHeight;
+
+			string smallName = null;
+			int smallWidth = 0;
+			int smallHeight = 0;
+			CreateImage(pageImagePath, 160, 120, ref smallName, ref smallWidth, ref smallHeight);
+			page.SmallThumbnailURL = DestinationFolderName + "/" + smallName;
+		}
+
+		/// <summary>
+		/// 取り込みに失敗したときに、宛先フォルダ内に作成したファイルを削除する
+		/// </summary>
+		protected void ClearDestinationFolder()
+		{
+			foreach (FileSystemInfo fileInfo in new DirectoryInfo(DestinationFolderPath).GetFileSystemInfos())
+			{
+				try
+				{
+					fileInfo.Delete();
+				}
+				catch
+				{
+				}
+			}
+		}
+
 		protected void FitPageProperty(SyncPageOption page)
 		{
 			page.Title = FitTitle(page.Title);

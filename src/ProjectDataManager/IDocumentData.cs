@@ -3,7 +3,6 @@ using System.ComponentModel;
 
 using TalviTec.MediaDEPO.Server;
 
-using TalviTec.MediaDEPO.Author.Log;
 
 namespace TalviTec.MediaDEPO.Author.ProjectDataManager
 {

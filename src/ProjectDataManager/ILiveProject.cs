@@ -1,4 +1,3 @@
-using TalviTec.MediaDEPO.Author.Log;
 
 namespace TalviTec.MediaDEPO.Author.ProjectDataManager
 {

@@ -1,4 +1,3 @@
-using TalviTec.MediaDEPO.Author.ProjectConvert;
 using TalviTec.MediaDEPO.Server;
 using System.Diagnostics.CodeAnalysis;
 

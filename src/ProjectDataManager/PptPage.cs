@@ -105,8 +105,8 @@ namespace TalviTec.MediaDEPO.Author.ProjectDataManager
                 // If URL is null, Path.GetDirectoryName returns null and Path.Combine throws
                 // ArgumentNullException. The same happens when projectFolderPath is null on the
                 // next line.
-                string relativePath = Path.Combine(Path.GetDirectoryName(pageOption.URL), fileName);
-                return Path.Combine(projectFolderPath, relativePath);
+                string relativePath = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(pageOption.URL), fileName);
+                return System.IO.Path.Combine(projectFolderPath, relativePath);
             }
         }
         #endregion

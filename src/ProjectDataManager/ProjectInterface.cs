@@ -96,4 +96,14 @@ namespace TalviTec.MediaDEPO.Author.ProjectDataManager
 	/// <param name="e">イベント発生時引数</param>
 	public delegate void MetaDataItemUpdatedEventHandler(object sender, MetaDataItemUpdatedEventArgs e);
 
+	/// <summary>
+	/// プロジェクトの種別です。
+	/// </summary>
+	public enum ProjectType
+	{
+		/// <summary>動画プロジェクト</summary>
+		VideoProject = 0,
+		/// <summary>ドキュメントプロジェクト</summary>
+		DocumentProject = 1,
+	}
 }

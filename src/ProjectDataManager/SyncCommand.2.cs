@@ -147,4 +147,25 @@ namespace TalviTec.MediaDEPO.Author.ProjectDataManager
 		int ReferenceCommandId { get; }
 	}
 	#endregion
+
+	/// <summary>
+	/// 同時編集対象のページ遷移コマンドを表すインターフェイスです。
+	/// </summary>
+	public interface IPageCommand : ISyncCommand
+	{
+	}
+
+	/// <summary>
+	/// 同時編集対象のアニメーションコマンドを表すインターフェイスです。
+	/// </summary>
+	public interface IAnimationCommand : ISyncCommand
+	{
+	}
+
+	/// <summary>
+	/// 同時編集対象のアニメーションリセットコマンドを表すインターフェイスです。
+	/// </summary>
+	public interface IAnimationResetCommand : ISyncCommand
+	{
+	}
 }

@@ -8,7 +8,6 @@ using System.Windows.Forms;
 using System.Configuration;
 using System.Collections.Generic;
 using TalviTec.MediaDEPO.Framework;
-using TalviTec.MediaDEPO.Framework.Logging;
 using TalviTec.MediaDEPO.Server;
 
 namespace TalviTec.MediaDEPO.Author.ProjectDataManager

@@ -1,5 +1,3 @@
-using TalviTec.MediaDEPO.Author.Log;
-using TalviTec.MediaDEPO.Author.ProjectConvert;
 using TalviTec.MediaDEPO.Server;
 
 namespace TalviTec.MediaDEPO.Author.ProjectDataManager

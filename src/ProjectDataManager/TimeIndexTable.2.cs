@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
 
-using TalviTec.MediaDEPO.Author.Log;
 
 namespace TalviTec.MediaDEPO.Author.ProjectDataManager
 {

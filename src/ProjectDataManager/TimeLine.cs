@@ -1,6 +1,5 @@
 using System;
 
-using TalviTec.MediaDEPO.Author.Log;
 
 namespace TalviTec.MediaDEPO.Author.ProjectDataManager
 {

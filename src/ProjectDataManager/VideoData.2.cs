@@ -1,7 +1,6 @@
 using System;
 using System.Xml.Serialization;
 
-using TalviTec.MediaDEPO.Author.Log;
 
 namespace TalviTec.MediaDEPO.Author.ProjectDataManager
 {

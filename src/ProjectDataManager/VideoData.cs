@@ -4,7 +4,6 @@ using System.Threading;
 
 using TalviTec.MediaDEPO.Framework;
 using TalviTec.MediaDEPO.Server;
-using TalviTec.MediaDEPO.Lib.TSCommon;
 using System.IO;
 
 namespace TalviTec.MediaDEPO.Author.ProjectDataManager

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading;
-using TalviTec.MediaDEPO.Datum;
-using TalviTec.MediaDEPO.Author.LogManager;
 
 namespace TalviTec.MediaDEPO.Author.ProjectDataManager
 {
@@ -816,8 +814,8 @@ namespace TalviTec.MediaDEPO.Author.ProjectDataManager
         /// <param name="e">イベントパラメータ</param>
         protected void NarrationData_NarrationRemoved(object sender, NarrationDeletedEventArgs e)
         {
-            // Removes the timing info of type Voice for the deleted narration id.
-            this.SourceLayers.RemoveValidateTimeInfo(e.NarrationId, (int)SourceType.Voice);
+            // Removes the timing info of the narration type for the deleted narration id.
+            this.SourceLayers.RemoveValidateTimeInfo(e.NarrationId, (int)SourceType.Narration);
 
             CheckDafCreatable();
         }

@@ -2740,44 +2740,9 @@ namespace TalviTec.MediaDEPO.Author.ProjectDataManager
     }
 
     /// <summary>
-    /// キャプチャー情報が更新されたときに通知するデリゲート
-    /// </summary>
-    /// <param name="sender">イベントの発生元</param>
-    /// <param name="e">イベントデータ CaptureUpdatedEventArgs オブジェクト</param>
-    public delegate void CaptureUpdatedEventHandler(object sender, CaptureUpdatedEventArgs e);
-
-    /// <summary>
-    /// キャプチャー操作通知イベントデリゲート
-    /// </summary>
-    /// <param name="sender">イベントのソース</param>
-    /// <param name="e">イベントデータ</param>
-    public delegate void CaptureCommandUpdatedEventHandler(object sender, CaptureCommandUpdatedEventArgs e);
-
-    /// <summary>
-    /// キャプチャー操作更新通知イベントデリゲート
-    /// </summary>
-    /// <param name="sender">イベントのソース</param>
-    /// <param name="e">イベントデータ</param>
-    public delegate void CaptureCommandsUpdatedEventHandler(object sender, CaptureCommandsUpdatedEventArgs e);
-
-    /// <summary>
     /// キャプチャー情報の変更が完了したときに通知するデリゲート
     /// </summary>
     /// <param name="sender">イベントの発生元</param>
     /// <param name="e">イベントの状態</param>
     public delegate void CaptureImageImportCompletedEventHandler(object sender, AsyncCompletedEventArgs e);
-
-    /// <summary>
-    /// キャプチャー情報削除通知イベントデリゲート
-    /// </summary>
-    /// <param name="sender">イベントのソース</param>
-    /// <param name="e">イベントデータ</param>
-    public delegate void CaptureImageRemovedEventHandler(object sender, CaptureImageRemovedEventArgs e);
-
-    /// <summary>
-    /// キャプチャー情報の変更イベントデリゲート
-    /// </summary>
-    /// <param name="sender">イベントのソース</param>
-    /// <param name="e">イベントデータ</param>
-    public delegate void CaptureImageImportProgressChangedEventHandler(object sender, CaptureImageImportProgressChangedEventArgs e);
 }

@@ -1,7 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 using System.Drawing;
 
-using TalviTec.MediaDEPO.Author.ProjectManager;
 
 namespace TalviTec.MediaDEPO.Author.Ui.Logics
 {

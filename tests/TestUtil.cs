@@ -1,0 +1,76 @@
+using System;
+using System.Diagnostics;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Text;
+using TalviTec.MediaDEPO.Author.ProjectDataManager;
+
+namespace TalviTec.MediaDEPO.Author.Tests
+{
+    /// <summary>Folders, files and project folders for the tests.</summary>
+    internal static class TestUtil
+    {
+        internal static string NewFolder()
+        {
+            string path = Path.Combine(Path.GetTempPath(), "amtest_" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(path);
+            return path;
+        }
+
+        /// <summary>A project folder whose project.xml is written as ToolMgr.SetProjectType writes it.</summary>
+        internal static string NewProjectFolder(int type, VideoProjectMode mode)
+        {
+            string folder = NewFolder();
+            string xmlPath = Path.Combine(folder, AuthorMiddleRsc.PROJECT_XML_LOWER_PATH);
+            Directory.CreateDirectory(Path.GetDirectoryName(xmlPath));
+            ProjectSettings settings = new ProjectSettings();
+            settings.Type = type;
+            settings.Mode = mode;
+            File.WriteAllText(xmlPath, settings.ToXml(), Encoding.UTF8);
+            return folder;
+        }
+
+        internal static VideoProject LoadVideoProject(string folder)
+        {
+            VideoProject project = new VideoProject();
+            project.Load(folder);
+            return project;
+        }
+
+        internal static string Jpeg(string folder, string name, int width, int height)
+        {
+            string path = Path.Combine(folder, name);
+            using (Bitmap bitmap = new Bitmap(width, height))
+            {
+                using (Graphics g = Graphics.FromImage(bitmap))
+                {
+                    g.Clear(Color.SteelBlue);
+                }
+                bitmap.Save(path, ImageFormat.Jpeg);
+            }
+            return path;
+        }
+
+        /// <summary>Runs ffmpeg with the given arguments after "-v error -y".</summary>
+        internal static void Ffmpeg(string arguments)
+        {
+            ProcessStartInfo info = new ProcessStartInfo("ffmpeg", "-v error -y " + arguments);
+            info.UseShellExecute = false;
+            using (Process p = Process.Start(info))
+            {
+                p.WaitForExit();
+                if (p.ExitCode != 0) throw new InvalidOperationException("ffmpeg failed: " + arguments);
+            }
+        }
+
+        /// <summary>A short MP4 with video (320x240) and audio.</summary>
+        internal static string Video(string folder, string name, double seconds)
+        {
+            string path = Path.Combine(folder, name);
+            Ffmpeg(string.Format(System.Globalization.CultureInfo.InvariantCulture,
+                "-f lavfi -i testsrc=size=320x240:rate=25 -f lavfi -i sine=frequency=440 -t {0} -c:v libx264 -pix_fmt yuv420p -c:a aac \"{1}\"", seconds, path));
+            return path;
+        }
+    }
+}
