@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Imaging;
@@ -19,7 +20,7 @@ namespace TalviTec.MediaDEPO.Author.Tests
         }
 
         /// <summary>A project folder whose project.xml is written as ToolMgr.SetProjectType writes it.</summary>
-        internal static string NewProjectFolder(int type, VideoProjectMode mode)
+        internal static string NewProjectFolder(int type, VideoProjectMode mode, VideoInfo sourceVideo = null)
         {
             string folder = NewFolder();
             string xmlPath = Path.Combine(folder, AuthorMiddleRsc.PROJECT_XML_LOWER_PATH);
@@ -27,6 +28,7 @@ namespace TalviTec.MediaDEPO.Author.Tests
             ProjectSettings settings = new ProjectSettings();
             settings.Type = type;
             settings.Mode = mode;
+            settings.SourceVideo = sourceVideo;
             File.WriteAllText(xmlPath, settings.ToXml(), Encoding.UTF8);
             return folder;
         }
@@ -34,8 +36,34 @@ namespace TalviTec.MediaDEPO.Author.Tests
         internal static VideoProject LoadVideoProject(string folder)
         {
             VideoProject project = new VideoProject();
+            project.IsDapx = true;
             project.Load(folder);
             return project;
+        }
+
+        /// <summary>Runs SyncData.ImportSlideAsync and waits for ImportSlideCompleted; returns the progress events.</summary>
+        internal static List<ImportSlideProgressChangedEventArgs> ImportSlides(ISyncData data, params ISyncSlide[] slides)
+        {
+            List<ImportSlideProgressChangedEventArgs> events = new List<ImportSlideProgressChangedEventArgs>();
+            System.Threading.ManualResetEvent done = new System.Threading.ManualResetEvent(false);
+            ImportSlideProgressChangedEventHandler progress = (s, e) => events.Add(e);
+            System.ComponentModel.AsyncCompletedEventHandler completed = (s, e) => done.Set();
+            data.ImportSlideProgressChanged += progress;
+            data.ImportSlideCompleted += completed;
+            data.ImportSlideAsync(slides);
+            if (!done.WaitOne(120000)) throw new TimeoutException("import");
+            data.ImportSlideProgressChanged -= progress;
+            data.ImportSlideCompleted -= completed;
+            return events;
+        }
+
+        private static string sharedVideo;
+
+        /// <summary>A project folder with a ten-minute source video (the file is a short clip).</summary>
+        internal static string NewProjectFolderWithVideo()
+        {
+            if (sharedVideo == null) sharedVideo = Video(NewFolder(), "source.mp4", 1);
+            return NewProjectFolder((int)ProjectType.VideoProject, VideoProjectMode.WithSlide, new VideoInfo(sharedVideo, 600000));
         }
 
         internal static string Jpeg(string folder, string name, int width, int height)

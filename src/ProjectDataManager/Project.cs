@@ -706,7 +706,7 @@ namespace TalviTec.MediaDEPO.Author.ProjectDataManager
             int outputType;
             bool mp4Conversion;
             
-            string tmpImageDelivery = "0";
+            string tmpImageDelivery = xmlUtil.GetInnerText("/projectSettings/limitsImageDeliveryType");
             bool limitsImageDeliveryType = false;
             if (tmpImageDelivery != null)
             {

@@ -178,6 +178,7 @@ namespace TalviTec.MediaDEPO.Author.ProjectDataManager
 				doc.XmlResolver = null;
 				doc.LoadXml(xml);
 				option.Parse(xml);
+				optionExtra.Parse(xml);
 			} catch (Exception ex) {
 				throw new MdApplicationException(AuthorMiddleRsc.MSG_EX_LOAD_XML_FAIL + ex.Message, ex);
 			}
@@ -200,7 +201,7 @@ namespace TalviTec.MediaDEPO.Author.ProjectDataManager
             }
 
 			PreSave();
-			string xml = option.ToXml();
+			string xml = AddPageExtras(option.ToXml(), optionExtra.ToXml());
 			string filePath = Path.Combine(projectPath, xmlLowerPath);
 
 			// With no slides, the whole folder that holds sync.xml is deleted instead of writing
@@ -229,6 +230,24 @@ namespace TalviTec.MediaDEPO.Author.ProjectDataManager
 			SetDirty(false);
 		}
 
+
+		/// <summary>
+		/// Adds the animation count and page order of the extra option to the page elements of
+		/// the same page id, so that one sync file holds both.
+		/// </summary>
+		private static string AddPageExtras(string xml, string extraXml)
+		{
+			XmlDocument doc = new XmlDocument();
+			doc.LoadXml(xml);
+			XmlDocument extra = new XmlDocument();
+			extra.LoadXml(extraXml);
+			foreach (XmlNode extraPage in extra.SelectNodes("/sync/pages/page")) {
+				XmlNode page = doc.SelectSingleNode("/sync/pages/page[pageId='" + extraPage["pageId"].InnerText + "']");
+				page.AppendChild(doc.ImportNode(extraPage["animationCount"], true));
+				page.AppendChild(doc.ImportNode(extraPage["pageOrder"], true));
+			}
+			return doc.OuterXml;
+		}
 
 		/// <summary>
 		/// Import slides asynchronous.
@@ -2114,7 +2133,7 @@ namespace TalviTec.MediaDEPO.Author.ProjectDataManager
 			float p = 0f;
 			foreach (ISyncSlide s in slides)
 			{
-				p = p + (100 / slides.Length);
+				p = p + (100f / slides.Length);
 
 				ISyncSlide the = s;
 

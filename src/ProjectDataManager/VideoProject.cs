@@ -55,10 +55,10 @@ namespace TalviTec.MediaDEPO.Author.ProjectDataManager
                 }
 
                 // ダゲレオの場合
-                if (this.Mode == VideoProjectMode.EasyCapture && !IsDapx)
+                if (this.Mode == VideoProjectMode.EasyCapture && !IsDapx && this.VoiceImageData.VoiceImageAudio != null)
                 {
                     // Only non-dapx EasyCapture projects get the voice image audio added as a
-                    // source.
+                    // source, once the easy-capture file has given one.
                     this.SourceLayers.SetSource(this.VoiceImageData.VoiceImageAudio);
                 }
             }
@@ -82,19 +82,6 @@ namespace TalviTec.MediaDEPO.Author.ProjectDataManager
         #endregion
 
         #region プロパティ
-
-        #region 独自プロパティバッキングフィールド
-
-        /// <summary>独自属性 : ソースビデオを表します。</summary>
-        private VideoInfo sourceVideo = null;
-
-        /// <summary>独自属性 : ドキュメントの編集モードを表します。</summary>
-        private int mode = (int)VideoProjectMode.WithSlide;
-
-        /// <summary>独自属性 : 画像の配信タイプ(フルサイズ or サムネイル)を表します。</summary>
-        private int limitsImageDeliveryType = 0;
-
-        #endregion
 
 		#region 管理対象プロパティ
 
@@ -331,21 +318,10 @@ namespace TalviTec.MediaDEPO.Author.ProjectDataManager
         /// <param name="mode">新しい編集モード</param>
         protected void SetMode(VideoProjectMode mode)
         {
-            if (mode == VideoProjectMode.WithSlide)
+            // Same pattern as above: the event fires only when the stored mode really changes.
+            if (Interlocked.Exchange(ref this.mode, (int)mode) != (int)mode)
             {
-                // Same pattern as above: the event fires only when the stored mode really changes.
-                // Any non-WithSlide value is stored as EasyCapture.
-                if (1 == Interlocked.Exchange(ref this.mode, (int)VideoProjectMode.WithSlide))
-                {
-                    OnModePropertyChanged(mode);
-                }
-            }
-            else
-            {
-                if (Interlocked.Exchange(ref this.mode, (int)VideoProjectMode.EasyCapture) == (int)VideoProjectMode.WithSlide)
-                {
-                    OnModePropertyChanged(mode);
-                }
+                OnModePropertyChanged(mode);
             }
         }
 
