@@ -33,10 +33,10 @@ namespace TalviTec.MediaDEPO.Author.Tests
             return folder;
         }
 
-        internal static VideoProject LoadVideoProject(string folder)
+        internal static VideoProject LoadVideoProject(string folder, bool isDapx = true)
         {
             VideoProject project = new VideoProject();
-            project.IsDapx = true;
+            project.IsDapx = isDapx;
             project.Load(folder);
             return project;
         }

@@ -446,13 +446,11 @@ namespace TalviTec.MediaDEPO.Author.ProjectDataManager
 
             foreach (CaptionData work in _captionDataList)
             {
-                // Stops at the first caption in list order that starts inside the default span,
-                // not at the nearest one in time. The list is not sorted here.
+                // The nearest caption that starts inside the span ends it; the list is not sorted.
                 if ((work.StartTime > startTime) &&
                      (tmpEndTime > work.StartTime))
                 {
                     tmpEndTime = work.StartTime;
-                    break;
                 }
             }
 
@@ -653,8 +651,6 @@ namespace TalviTec.MediaDEPO.Author.ProjectDataManager
                     // フォルダがなければ作成
                     if (!Directory.Exists(Path.GetDirectoryName(filepath)))
                     {
-                        // An empty list writes nothing and leaves any old file on disk in place.
-                        // Load would bring that file back.
                         Directory.CreateDirectory(Path.GetDirectoryName(filepath));
                     }
 
@@ -672,6 +668,12 @@ namespace TalviTec.MediaDEPO.Author.ProjectDataManager
                     // XMLの保存に失敗した場合は、例外を発生させる。
                     throw new MdSystemException(AuthorMiddleRsc.MSG_EX_SAVE_XML_FAIL + ex.Message, ex);
                 }
+            }
+            else if (File.Exists(filepath))
+            {
+                // データがなければ以前のファイルを削除する
+                File.Delete(filepath);
+                this.fileExists = false;
             }
 
             // dirtyフラグをfalseで更新する

@@ -281,7 +281,7 @@ namespace TalviTec.MediaDEPO.Author.ProjectDataManager
             // imported again without a name clash. Example: "report.pdf" becomes something like
             // "k3j2x9qz.pdf".
             string destFileName = System.IO.Path.GetFileNameWithoutExtension(System.IO.Path.GetRandomFileName());
-            string destFilePath = destFolderPath + @"\" + destFileName + System.IO.Path.GetExtension(sourceFilePath);
+            string destFilePath = System.IO.Path.Combine(destFolderPath, destFileName + System.IO.Path.GetExtension(sourceFilePath));
 
             // ランダムファイル名が発生すると例外が発生する。
             // 予めファイル存在チェックをしてランダムファイル名が存在していないか確認する。
@@ -289,7 +289,7 @@ namespace TalviTec.MediaDEPO.Author.ProjectDataManager
             while (File.Exists(destFilePath))
             {
                 destFileName = System.IO.Path.GetFileNameWithoutExtension(System.IO.Path.GetRandomFileName());
-                destFilePath = destFolderPath + @"\" + destFileName + System.IO.Path.GetExtension(sourceFilePath);
+                destFilePath = System.IO.Path.Combine(destFolderPath, destFileName + System.IO.Path.GetExtension(sourceFilePath));
             }
 
 

@@ -748,8 +748,6 @@ namespace TalviTec.MediaDEPO.Author.ProjectDataManager
 
                     using (StreamWriter sw = new StreamWriter(filepath, false, System.Text.Encoding.Unicode))
                     {
-                        // An empty list writes nothing, so an earlier file stays on disk and is
-                        // loaded again next time.
                         sw.Write(strXMLDoc);
                         sw.Close();
                     }
@@ -762,6 +760,12 @@ namespace TalviTec.MediaDEPO.Author.ProjectDataManager
                     // XMLの保存に失敗した場合は、例外を発生させる。
                     throw new MdSystemException(AuthorMiddleRsc.MSG_EX_SAVE_XML_FAIL + ex.Message, ex);
                 }
+            }
+            else if (File.Exists(filepath))
+            {
+                // データがなければ以前のファイルを削除する
+                File.Delete(filepath);
+                this.fileExists = false;
             }
 
             // dirtyフラグをfalseで更新する

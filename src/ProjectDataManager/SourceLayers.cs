@@ -1111,9 +1111,7 @@ namespace TalviTec.MediaDEPO.Author.ProjectDataManager
 
             _sourceLayerList[0] = sourceLayerData;
 
-            // GetSourceLayer is looked up by LayerId here, and this call passes 0 while the layer
-            // was given ID 1.
-            SourceLayerData sourceLayer = GetSourceLayer(0);
+            SourceLayerData sourceLayer = GetSourceLayer(sourceLayerData.LayerId);
             OnSourceChanged(sourceLayer);
             SetDirty(true);
         }

@@ -433,11 +433,11 @@ namespace TalviTec.MediaDEPO.Author.ProjectDataManager
             string uniqueFileName = Path.GetFileNameWithoutExtension( Path.GetRandomFileName());
             // The random name's own extension is dropped and the source's extension is used. The
             // loop retries until the name is free in the folder.
-            string uniqueFullPath = destFolderPath + @"\" + uniqueFileName + Path.GetExtension(sourceFilePath);
+            string uniqueFullPath = Path.Combine(destFolderPath, uniqueFileName + Path.GetExtension(sourceFilePath));
             while (File.Exists(uniqueFullPath))
             {
                 uniqueFileName = Path.GetFileNameWithoutExtension(Path.GetRandomFileName());
-                uniqueFullPath = destFolderPath + @"\" + uniqueFileName + Path.GetExtension(sourceFilePath);
+                uniqueFullPath = Path.Combine(destFolderPath, uniqueFileName + Path.GetExtension(sourceFilePath));
             }
 
             // コピーを実行

@@ -501,8 +501,8 @@ namespace TalviTec.MediaDEPO.Author.ProjectDataManager
 
             this.PreSave();
 
-            // The playlist XML is written only when the playlist has items. captureInfo.xml is
-            // always written.
+            // The playlist XML is written only when the playlist has items, and an earlier one is
+            // removed when it has none. captureInfo.xml is always written.
             if (PlayList != null && PlayList.Count > 0)
             {
                 try
@@ -527,6 +527,11 @@ namespace TalviTec.MediaDEPO.Author.ProjectDataManager
                 {
                     throw new MdSystemException(AuthorMiddleRsc.MSG_EX_SAVE_XML_FAIL + ex.Message, ex);
                 }
+            }
+            else if (File.Exists(Path.Combine(projectPath, xmlLowerPath)))
+            {
+                File.Delete(Path.Combine(projectPath, xmlLowerPath));
+                this.fileExists = false;
             }
 
             // This file keeps capture entries in a form XmlSerializer can read back.
@@ -910,6 +915,10 @@ namespace TalviTec.MediaDEPO.Author.ProjectDataManager
             nodelist = doc.GetElementsByTagName("playlist");
             if (nodelist.Count == 0) { return; }
             XmlNode playlist = nodelist.Item(0);
+            if (playlist.Attributes["duration"] != null)
+            {
+                this._playListDuration = long.Parse(playlist.Attributes["duration"].Value);
+            }
 
             
             // The audio duration is measured from the file itself, after the voice path has been
@@ -929,8 +938,16 @@ namespace TalviTec.MediaDEPO.Author.ProjectDataManager
             long addVoiceImagePointerInterval = 0;
             int pointerId = 1;
 
-            // To resolve the problem that the data is missing which is recorded for the second time.
-            this._nextCaptureId = this._captureList.Count + 1;
+            // To resolve the problem that the data is missing which is recorded for the second time,
+            // new ids follow the largest id in use.
+            this._nextCaptureId = 1;
+            foreach (CaptureInfo info in this._captureList)
+            {
+                if (this._nextCaptureId <= info.CaptureId)
+                {
+                    this._nextCaptureId = info.CaptureId + 1;
+                }
+            }
 
             while (item != null)
             {
@@ -1107,9 +1124,7 @@ namespace TalviTec.MediaDEPO.Author.ProjectDataManager
                 item = item.NextSibling;
             }
 
-            // _playListDuration is not set from this file at this point; the duration attribute of
-            // the playlist is never read. Whatever value the field already holds becomes the end
-            // of the last page switch.
+            // The playlist's duration becomes the end of the last page switch.
             this.ResetCaptureCommandDuration(this._playListDuration);
 
             #endregion
@@ -2087,8 +2102,12 @@ namespace TalviTec.MediaDEPO.Author.ProjectDataManager
         /// <param name="pageTitle">ページタイトル</param>
         private void AddCaptureImage(CaptureInfo captInfo, string pageTitle)
         {
-            // The pageTitle parameter is not used. Only the id is assigned and the entry is
+            // A given page title replaces the capture's title; the id is assigned and the entry is
             // registered in the dictionary.
+            if (pageTitle != null)
+            {
+                captInfo.Title = pageTitle;
+            }
             captInfo.CaptureId = _nextCaptureId;
             this.captureDictionary.Add(captInfo.CaptureId, captInfo);
             this._nextCaptureId++;
@@ -2125,13 +2144,11 @@ namespace TalviTec.MediaDEPO.Author.ProjectDataManager
                 Interlocked.Exchange(ref this._usingAsync, 0);
             }
 
-            // CaptureImageImported is raised only when CaptureImageImportCompleted also has a
-            // handler.
             if (this.CaptureImageImportCompleted != null)
             {
                 this.CaptureImageImportCompleted(this, new AsyncCompletedEventArgs(exception, false, null));
-                this.OnCaptureImageImported();
             }
+            this.OnCaptureImageImported();
         }
 
         /// <summary>

@@ -14,7 +14,7 @@ namespace TalviTec.MediaDEPO.Author.Ui.Logics
     {
         private const long VIDEO_CODEC_WMV1 = 0x31766D77;
         private const long VIDEO_CODEC_WMV2 = 0x32766D77;
-        private const long VIDEO_CODEC_WVC1 = 0x32766D77;
+        private const long VIDEO_CODEC_WVC1 = 0x31435657;
         private const long VIDEO_CODEC_H264 = 0x34363268;
 
         private const long AUDIO_CODEC_WMA_9_2 = 0x161;
@@ -57,7 +57,7 @@ namespace TalviTec.MediaDEPO.Author.Ui.Logics
         {
 			KFMediaInfo info = MediaConvertWrapper.GetMediaInfo(videoFile);
 
-            this._bitsPerSample	= (int)info.audioSampleRate;
+            this._bitsPerSample	= (int)info.audioBitsPerSample;
             this._samplesPerSec	= (int)info.audioSampleRate;
             this._channels		= (int)info.audioChannel;
             // Divides the library's duration by 10000, so a raw value of 50,000,000 becomes 5000
@@ -87,7 +87,7 @@ namespace TalviTec.MediaDEPO.Author.Ui.Logics
 				vcs = "Windows Media Video V7";
 			else if ( info.videoCodec == VIDEO_CODEC_WMV2 )
 				vcs = "Windows Media Video V8";
-			else if ( info.videoCodec == VIDEO_CODEC_WMV2 )
+			else if ( info.videoCodec == VIDEO_CODEC_WVC1 )
 				vcs = "Windows Media Video 9 Advanced Profile";
 			else if ( info.videoCodec == VIDEO_CODEC_H264 )
 				vcs = "h264";

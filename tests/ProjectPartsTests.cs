@@ -1,0 +1,221 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using System.Xml.Serialization;
+using TalviTec.MediaDEPO.Author.ProjectDataManager;
+using TalviTec.MediaDEPO.Author.Ui.Logics;
+using TalviTec.MediaDEPO.Framework;
+using TalviTec.MediaDEPO.Server;
+using Xunit;
+
+namespace TalviTec.MediaDEPO.Author.Tests
+{
+    public class ProjectPartsTests
+    {
+        private static CaptionData Caption(CaptionDataTable table, long start, long end)
+        {
+            CaptionData data = table.GetNewCaptionData();
+            data.Caption = "字幕" + start;
+            data.StartTime = start;
+            data.EndTime = end;
+            return data;
+        }
+
+        [Fact]
+        public void CaptionsAreLimitedAndAllDeletedStayDeleted()
+        {
+            string folder = TestUtil.NewProjectFolderWithVideo();
+            VideoProject project = TestUtil.LoadVideoProject(folder);
+            CaptionDataTable table = project.CaptionDataTable;
+            table.AddCaptionData(Caption(table, 30000, 31000));
+            table.AddCaptionData(Caption(table, 12000, 13000));
+            Assert.Equal(12000, table.GetAddCaptionEndTime(5000));
+            CaptionData first = table.GetCaptionDataList().First();
+            first.Caption = "変更";
+            table.UpdateCaptionData(false, first);
+            table.RemoveCaptionData(false, table.GetCaptionDataList().Last().CaptionId);
+            for (int i = table.Count; i < 100; i++) table.AddCaptionData(Caption(table, 40000 + i * 2000, 41000 + i * 2000));
+            Assert.Throws<MdOperationForbiddenException>(() => table.AddCaptionData(Caption(table, 1000, 2000)));
+            project.Save();
+
+            VideoProject reopened = TestUtil.LoadVideoProject(folder);
+            Assert.Equal(100, reopened.CaptionDataTable.Count);
+            Assert.Equal("変更", reopened.CaptionDataTable.GetCaptionData(first.CaptionId).Caption);
+            reopened.CaptionDataTable.ClearCaptionData();
+            reopened.Save();
+            Assert.Equal(0, TestUtil.LoadVideoProject(folder).CaptionDataTable.Count);
+        }
+
+        [Fact]
+        public void NarrationsSurviveReopenAndAllDeletedStayDeleted()
+        {
+            string folder = TestUtil.NewProjectFolderWithVideo();
+            VideoProject project = TestUtil.LoadVideoProject(folder);
+            int[] ids = { project.SourceLayers.AddSourceLayer(false), project.SourceLayers.AddSourceLayer(false) };
+            foreach (int id in ids)
+            {
+                NarrationData n = new NarrationData(id);
+                n.NarrationText = "テキスト" + id;
+                n.TalkerName = "akari_16";
+                n.StartTime = id * 10000;
+                n.Duration = 3000;
+                project.NarrationDatas.AddNarrationData(n);
+            }
+            project.NarrationDatas.RemoveNarrationData(ids[0]);
+            project.Save();
+
+            VideoProject reopened = TestUtil.LoadVideoProject(folder);
+            Assert.Equal("テキスト" + ids[1], reopened.NarrationDatas.GetNarrationDataList().Single().NarrationText);
+            reopened.NarrationDatas.RemoveNarrationData(ids[1]);
+            reopened.Save();
+            Assert.Empty(TestUtil.LoadVideoProject(folder).NarrationDatas.GetNarrationDataList());
+        }
+
+        [Fact]
+        public void SourceLayerTakesItsDurationFromTheMediaAndSavesSourceLists()
+        {
+            string folder = TestUtil.NewProjectFolder((int)ProjectType.VideoProject, VideoProjectMode.VideoOnly);
+            Directory.CreateDirectory(Path.Combine(folder, AuthorMiddleRsc.WMV_FOLDER_LOWER_PATH));
+            TestUtil.Video(Path.Combine(folder, AuthorMiddleRsc.WMV_FOLDER_LOWER_PATH), "video.mp4", 4);
+            MdMaterial material = new MdMaterial();
+            material.MaterialType = 1;
+            material.Sources = new[] { new MdSource { SourceId = 1, Title = "video.mp4", URL = "video.mp4", TypeId = (int)FolderType.WmvFile } };
+            string materialPath = Path.Combine(folder, AuthorMiddleRsc.MATERIAL_XML_LOWER_PATH);
+            Directory.CreateDirectory(Path.GetDirectoryName(materialPath));
+            File.WriteAllText(materialPath, material.ToXml(), Encoding.Unicode);
+
+            VideoProject project = new VideoProject();
+            project.Load(folder);
+            SourceLayers layers = project.SourceLayers;
+            Assert.InRange(layers.GetAllDuration(), 3900, 4200);
+            layers.DivideValidateTimeInfo(1000);
+            SourceLayerData layer = layers.GetSourceLayer(1);
+            Assert.Equal(2, layer.SourceInfo.ValidateTimeInfoList.Count);
+            layers.RemoveValidateTimeInfo(1, layer.SourceInfo.ValidateTimeInfoList[1].InfoId);
+            Assert.Equal(1000, layers.GetAllDuration());
+            project.Save();
+
+            using (FileStream s = File.OpenRead(Path.Combine(folder, "project", "videoSrc.xml")))
+            {
+                List<VideoSrc> videos = (List<VideoSrc>)new XmlSerializer(typeof(List<VideoSrc>)).Deserialize(s);
+                Assert.Single(videos);
+            }
+            Assert.True(File.Exists(Path.Combine(folder, "project", "audioSrc.xml")));
+        }
+
+        /// <summary>An easy-capture project as the recorder leaves it: its sound and a playlist of one capture with pointer samples.</summary>
+        private static string EasyCaptureFolder()
+        {
+            string folder = TestUtil.NewProjectFolder((int)ProjectType.VideoProject, VideoProjectMode.EasyCapture);
+            string wmv = Path.Combine(folder, AuthorMiddleRsc.WMV_FOLDER_LOWER_PATH);
+            Directory.CreateDirectory(wmv);
+            TestUtil.Ffmpeg("-f lavfi -i sine=frequency=300 -t 6 -c:a aac \"" + Path.Combine(wmv, "sound.mp4") + "\"");
+            string doc = Path.Combine(folder, AuthorMiddleRsc.DOC_FOLDER_LOWER_PATH);
+            Directory.CreateDirectory(doc);
+            TestUtil.Jpeg(doc, "f_cap1.jpg", 800, 600);
+            string xml = "<content><filespec><voice mimetype=\"audio/mp4\" prefix=\"\" suffix=\".mp4\" bitrate=\"128\" channels=\"1\" codec=\"aac\" fileID=\"sound\" />"
+                + "<image><fullsize mimetype=\"image/jpeg\" prefix=\"f_\" suffix=\".jpg\" /><mediumsize mimetype=\"image/jpeg\" prefix=\"m_\" suffix=\".jpg\" />"
+                + "<smallsize mimetype=\"image/jpeg\" prefix=\"s_\" suffix=\".jpg\" /></image></filespec>"
+                + "<playlist duration=\"6000\"><item order=\"1\" duration=\"6000\" title=\"最初\" fileID=\"cap1\">"
+                + "<image><fullsize width=\"800\" height=\"600\" /><mediumsize width=\"640\" height=\"480\" /><smallsize width=\"160\" height=\"120\" /></image>"
+                + "<pointer visible=\"True\" color=\"#FF0000\"><position time=\"1000\" x=\"10\" y=\"20\" status=\"True\" /><position time=\"4000\" x=\"30\" y=\"40\" status=\"True\" /></pointer>"
+                + "<tag /></item></playlist></content>";
+            File.WriteAllText(Path.Combine(folder, AuthorMiddleRsc.EASY_CAPTURE_XML_LOWER_PATH), xml, Encoding.Unicode);
+            return folder;
+        }
+
+        private static void ImportCaptures(VoiceImageData data, string title, params CaptureInfo[] infos)
+        {
+            ManualResetEvent done = new ManualResetEvent(false);
+            int imported = 0;
+            System.ComponentModel.AsyncCompletedEventHandler onImported = (s, e) => { imported++; done.Set(); };
+            data.CaptureImageImported += onImported;
+            data.CaptureImageImportAsync(infos, title);
+            Assert.True(done.WaitOne(60000));
+            data.CaptureImageImported -= onImported;
+            Assert.Equal(1, imported);
+        }
+
+        [Fact]
+        public void EasyCaptureKeepsPointersImportsTitledCapturesAndNeverReusesIds()
+        {
+            string folder = EasyCaptureFolder();
+            VideoProject project = TestUtil.LoadVideoProject(folder, false);
+            VoiceImageData data = project.VoiceImageData;
+            Assert.Equal(2, data.GetVoiceImagePointerList().Count);
+            project.Save();
+            Assert.Equal(2, TestUtil.LoadVideoProject(folder, false).VoiceImageData.GetVoiceImagePointerList().Count);
+
+            string src = TestUtil.NewFolder();
+            ImportCaptures(data, "取り込み",
+                new CaptureInfo { Title = "a", Url = TestUtil.Jpeg(src, "a.jpg", 1280, 960) },
+                new CaptureInfo { Title = "b", Url = TestUtil.Jpeg(src, "b.jpg", 400, 300) });
+            List<CaptureInfo> imported = data.GetCaptureInfoList().Where(c => c.Title == "取り込み").ToList();
+            Assert.Equal(2, imported.Count);
+            Assert.Equal(new[] { 800, 640, 160 }, new[] { imported[0].FullsizeWidth, imported[0].MediumsizeWidth, imported[0].SmallsizeWidth });
+            project.Save();
+
+            VideoProject reopened = TestUtil.LoadVideoProject(folder, false);
+            reopened.VoiceImageData.RemoveCaptureImage(imported[0].CaptureId);
+            reopened.Save();
+            reopened = TestUtil.LoadVideoProject(folder, false);
+            ImportCaptures(reopened.VoiceImageData, "次", new CaptureInfo { Title = "c", Url = TestUtil.Jpeg(src, "c.jpg", 640, 480) });
+            Assert.Equal(3, reopened.VoiceImageData.GetCaptureInfoList().Count);
+            Assert.Contains(reopened.VoiceImageData.GetCaptureInfoList(), c => c.Title == "次");
+        }
+
+        [Fact]
+        public void DocumentImportCopiesFilesAndRefusesBadFolderNames()
+        {
+            string folder = TestUtil.NewProjectFolder((int)ProjectType.DocumentProject, VideoProjectMode.VideoOnly);
+            DocumentProject project = new DocumentProject();
+            project.Load(folder);
+            string src = TestUtil.NewFolder();
+            string file = Path.Combine(src, "report.pdf");
+            File.WriteAllText(file, "%PDF-1.4");
+            Exception error = Import(project.DocumentData, new SourceFile { Title = "報告", Description = "", Url = file }, false);
+            Assert.Null(error);
+            ISourceFile main = project.DocumentData.GetMainSourceFile();
+            Assert.Equal(Path.Combine(folder, AuthorMiddleRsc.DOC_FOLDER_LOWER_PATH), Path.GetDirectoryName(main.Url));
+            Assert.Equal(".pdf", Path.GetExtension(main.Url));
+            Assert.True(File.Exists(main.Url));
+
+            string site = Path.Combine(src, "site");
+            Directory.CreateDirectory(Path.Combine(site, "img"));
+            File.WriteAllText(Path.Combine(site, "index.html"), "<html/>");
+            File.WriteAllText(Path.Combine(site, "img", "a.txt"), "a");
+            Assert.Null(Import(project.DocumentData, new SourceFile { Title = "サイト", Description = "", Url = Path.Combine(site, "index.html") }, true));
+            Assert.True(project.DocumentData.SourceFileCount >= 2);
+
+            Directory.CreateDirectory(Path.Combine(site, "日本語"));
+            Assert.IsType<MdOperationForbiddenException>(Import(project.DocumentData, new SourceFile { Title = "サイト", Description = "", Url = Path.Combine(site, "index.html") }, true));
+        }
+
+        private static Exception Import(IDocumentData data, ISourceFile file, bool recursive)
+        {
+            ManualResetEvent done = new ManualResetEvent(false);
+            Exception error = null;
+            System.ComponentModel.AsyncCompletedEventHandler handler = (s, e) => { error = e.Error; done.Set(); };
+            data.ImportSourceFileCompleted += handler;
+            data.ImportSourceFileAsync(file, recursive);
+            Assert.True(done.WaitOne(60000));
+            data.ImportSourceFileCompleted -= handler;
+            return error;
+        }
+
+        [Fact]
+        public void MediaFileInfoGivesAWavesBitsPerSample()
+        {
+            string wav = Path.Combine(TestUtil.NewFolder(), "tone.wav");
+            TestUtil.Ffmpeg("-f lavfi -i sine=frequency=440:sample_rate=22050 -t 1 -c:a pcm_s16le \"" + wav + "\"");
+            MediaFileInfo info = new MediaFileInfo();
+            info.GetMediaInfo(wav);
+            Assert.Equal(16, info.BitsPerSample);
+            Assert.Equal(22050, info.SamplesPerSec);
+            Assert.False(info.HasVideo);
+        }
+    }
+}
