@@ -62,4 +62,59 @@ namespace TalviTec.MediaDEPO.Framework
         public MdOperationForbiddenException(string message, Exception inner) : base(message, inner) { }
         protected MdOperationForbiddenException(SerializationInfo info, StreamingContext context) : base(info, context) { }
     }
+
+    /// <summary>
+    /// 処理が中断された場合の例外です。
+    /// </summary>
+    [Serializable]
+    public class AbortException : MdApplicationException
+    {
+        public AbortException(string message) : base(message) { }
+        public AbortException(string message, Exception inner) : base(message, inner) { }
+        protected AbortException(SerializationInfo info, StreamingContext context) : base(info, context) { }
+    }
+
+    /// <summary>
+    /// 引数が不正な場合の例外です。
+    /// </summary>
+    [Serializable]
+    public class MdArgumentException : MdApplicationException
+    {
+        public MdArgumentException(string message) : base(message) { }
+        public MdArgumentException(string message, Exception inner) : base(message, inner) { }
+        protected MdArgumentException(SerializationInfo info, StreamingContext context) : base(info, context) { }
+    }
+
+    /// <summary>
+    /// DAFファイルの形式が不正な場合の例外です。
+    /// </summary>
+    [Serializable]
+    public class MdDafException : MdApplicationException
+    {
+        public MdDafException(string message) : base(message) { }
+        public MdDafException(string message, Exception inner) : base(message, inner) { }
+        protected MdDafException(SerializationInfo info, StreamingContext context) : base(info, context) { }
+    }
+
+    /// <summary>
+    /// 圧縮ファイルの読み書きに失敗した場合の例外です。
+    /// </summary>
+    [Serializable]
+    public class MdZipException : MdSystemException
+    {
+        public MdZipException(string message) : base(message) { }
+        public MdZipException(string message, Exception inner) : base(message, inner) { }
+        protected MdZipException(SerializationInfo info, StreamingContext context) : base(info, context) { }
+    }
+
+    /// <summary>
+    /// ファイルの読み書きに失敗した場合の例外です。
+    /// </summary>
+    [Serializable]
+    public class MdFileException : MdSystemException
+    {
+        public MdFileException(string message) : base(message) { }
+        public MdFileException(string message, Exception inner) : base(message, inner) { }
+        protected MdFileException(SerializationInfo info, StreamingContext context) : base(info, context) { }
+    }
 }

@@ -101,9 +101,9 @@ namespace TalviTec.MediaDEPO.Author.ProjectDataManager
 	/// </summary>
 	public enum ProjectType
 	{
-		/// <summary>動画プロジェクト</summary>
-		VideoProject = 0,
 		/// <summary>ドキュメントプロジェクト</summary>
-		DocumentProject = 1,
+		DocumentProject = 0,
+		/// <summary>動画プロジェクト(ProjectSettings の既定値)</summary>
+		VideoProject = 1,
 	}
 }

@@ -204,6 +204,7 @@ namespace TalviTec.MediaDEPO.Author.ProjectManager
                     if (dafConvert == null)
                     {
                         dafConvert = new RealConvert();
+                        dafConvert.ProgressEvent += new EventHandler<EventArgs>(dafConvert_ProgressEvent);
                     }
                 }
 

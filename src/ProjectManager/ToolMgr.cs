@@ -405,16 +405,17 @@ namespace TalviTec.MediaDEPO.Author.ProjectManager
             //メタデータチェック
 
             string strTmpFilePath = string.Empty;
+            string strTmpSourcePath = string.Empty;
 
             // Both lists are read whenever either file exists. The deserializers are then called
             // on a path that may be missing, so their behaviour on a missing file decides whether
             // this throws.
-            if (File.Exists(Path.Combine(currentProjectPath, @"project\VideoSrc.xml"))
-                || File.Exists(Path.Combine(currentProjectPath, @"project\AudioSrc.xml")))
+            if (File.Exists(Path.Combine(currentProjectPath, @"project\videoSrc.xml"))
+                || File.Exists(Path.Combine(currentProjectPath, @"project\audioSrc.xml")))
             {
                 long duration = 0;
-                List<VideoSrc> srcList = MediaSrcSerializer.VideoSourceDeeserialize(Path.Combine(currentProjectPath, @"project\VideoSrc.xml"));
-                List<AudioSrc> audioSrcList = MediaSrcSerializer.AudioSourceDeeserialize(Path.Combine(currentProjectPath, @"project\AudioSrc.xml"));
+                List<VideoSrc> srcList = MediaSrcSerializer.VideoSourceDeeserialize(Path.Combine(currentProjectPath, @"project\videoSrc.xml"));
+                List<AudioSrc> audioSrcList = MediaSrcSerializer.AudioSourceDeeserialize(Path.Combine(currentProjectPath, @"project\audioSrc.xml"));
 
                 if (srcList.Count > 0)
                 {
@@ -432,6 +433,7 @@ namespace TalviTec.MediaDEPO.Author.ProjectManager
                             // wmv folder, for example "..\x.mp4". A project file therefore cannot
                             // make this copy read outside its own folder.
                             File.Copy(CombineInsideFolder(Path.Combine(currentProjectPath, "wmv"), videoSrc.FilePath), strTmpFilePath, true);
+                            strTmpSourcePath = videoSrc.FilePath;
                             videoSrc.FilePath = strTmpFilePath;
                         }
                         duration += videoSrc.Duration;
@@ -460,11 +462,11 @@ namespace TalviTec.MediaDEPO.Author.ProjectManager
                     {
                         if (!string.IsNullOrEmpty(audioSrc.FilePath) && !Path.IsPathRooted(audioSrc.FilePath))
                         {
-                            // strTmpFilePath holds the last video copy, if any. When it is set,
-                            // the audio entry is pointed at that same copy and no new file is
+                            // strTmpFilePath holds the last video copy, if any. When the audio entry
+                            // names that same file, it is pointed at that copy and no new file is
                             // copied. This is what makes the single-source check below able to see
-                            // equal paths.
-                            if (string.IsNullOrEmpty(strTmpFilePath))
+                            // equal paths; any other audio file gets a copy of its own.
+                            if (string.IsNullOrEmpty(strTmpFilePath) || audioSrc.FilePath != strTmpSourcePath)
                             {
                                 string strNewFilename = Path.GetRandomFileName() + Path.GetExtension(audioSrc.FilePath);
                                 strTmpFilePath = Path.Combine(workFolder, strNewFilename);

@@ -8,6 +8,7 @@ namespace TalviTec.MediaDEPO.Server
     /// <summary>
     /// 素材のメタデータ(タイトル、作成者、著作権、概要、キーワード、ユーザー定義項目)です。
     /// </summary>
+    [Serializable]
     public class MetaDataItem : IXmlString
     {
         public string Title { get; set; }

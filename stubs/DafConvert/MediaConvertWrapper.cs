@@ -1,5 +1,6 @@
 // Stand-in for the Windows Media Foundation media probe (MediaConvertWrapper.GetMediaInfo and
-// KFMediaInfo): it hands the file on to ffprobe (Debian ffmpeg) and fills the same fields.
+// KFMediaInfo) and for the rendering of the delivered video: it hands the file on to ffprobe and
+// ffmpeg (Debian ffmpeg). Rendering joins the listed segments; it renders nothing more.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -108,6 +109,58 @@ namespace TalviTec.MediaDEPO.Author.DafConvert
         public static void SaveFrame(string videoPath, string jpegPath)
         {
             ExternalTool.Run("ffmpeg", "-v error -y -i " + ExternalTool.Quote(videoPath) + " -frames:v 1 -f image2 -c:v mjpeg " + ExternalTool.Quote(jpegPath));
+        }
+
+        /// <summary>
+        /// Joins segments of media files (each from its start for its duration, in milliseconds)
+        /// into one MP4 file. With video, every segment is scaled to the first video's frame size;
+        /// a segment without sound gets silence.
+        /// </summary>
+        public static void JoinSegments(IList<string> files, IList<long> starts, IList<long> durations, string outputPath)
+        {
+            KFMediaInfo first = null;
+            foreach (string file in files)
+            {
+                KFMediaInfo info = GetMediaInfo(file);
+                if (info.videoCodec != -1)
+                {
+                    first = info;
+                    break;
+                }
+            }
+            System.Text.StringBuilder inputs = new System.Text.StringBuilder();
+            System.Text.StringBuilder filter = new System.Text.StringBuilder();
+            System.Text.StringBuilder concat = new System.Text.StringBuilder();
+            for (int i = 0; i < files.Count; i++)
+            {
+                string seconds = (durations[i] / 1000.0).ToString(CultureInfo.InvariantCulture);
+                inputs.AppendFormat("-ss {0} -t {1} -i {2} ", (starts[i] / 1000.0).ToString(CultureInfo.InvariantCulture), seconds, ExternalTool.Quote(files[i]));
+                KFMediaInfo info = GetMediaInfo(files[i]);
+                if (first != null)
+                {
+                    if (info.videoCodec != -1)
+                    {
+                        filter.AppendFormat("[{0}:v]scale={1}:{2},setsar=1,fps=25[v{0}];", i, first.frameWidth, first.frameHeight);
+                    }
+                    else
+                    {
+                        filter.AppendFormat("color=c=black:s={1}x{2}:r=25:d={3}[v{0}];", i, first.frameWidth, first.frameHeight, seconds);
+                    }
+                    concat.AppendFormat("[v{0}]", i);
+                }
+                if (info.audioCodec != -1)
+                {
+                    filter.AppendFormat("[{0}:a]aresample=44100,aformat=channel_layouts=stereo[a{0}];", i);
+                }
+                else
+                {
+                    filter.AppendFormat("anullsrc=r=44100:cl=stereo,atrim=duration={1}[a{0}];", i, seconds);
+                }
+                concat.AppendFormat("[a{0}]", i);
+            }
+            filter.Append(concat).AppendFormat("concat=n={0}:v={1}:a=1", files.Count, first != null ? 1 : 0);
+            string codecs = first != null ? "-c:v libx264 -pix_fmt yuv420p -c:a aac" : "-vn -c:a aac";
+            ExternalTool.Run("ffmpeg", "-v error -y " + inputs + "-filter_complex \"" + filter + "\" " + codecs + " " + ExternalTool.Quote(outputPath));
         }
 
         /// <summary>
