@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Reflection;
 using System.Runtime.Serialization;
 using TalviTec.MediaDEPO.Author.ProjectManager;
@@ -20,6 +21,21 @@ namespace TalviTec.MediaDEPO.Author.Tests
             {
                 typeof(ToolMgr).GetField("isOtherProcessConvert", Private).SetValue(manager, true);
                 typeof(ToolMgr).GetMethod("Initialize", Private).Invoke(manager, new object[] { null });
+            }
+            if (manager is AuthorMgr)
+            {
+                string[] talkers = AuthorMiddleRsc.TTS_TALKER_LIST_KEY.Split(',');
+                string[] languages = AuthorMiddleRsc.TTS_TALKER_LIST_LANGUAGE.Split(',');
+                string[] genders = AuthorMiddleRsc.TTS_TALKER_LIST_GENDER.Split(',');
+                Dictionary<string, string> language = new Dictionary<string, string>();
+                Dictionary<string, string> gender = new Dictionary<string, string>();
+                for (int i = 0; i < talkers.Length; i++)
+                {
+                    language.Add(talkers[i], languages[i]);
+                    gender.Add(talkers[i], genders[i]);
+                }
+                typeof(AuthorMgr).GetField("talker_language", Private).SetValue(manager, language);
+                typeof(AuthorMgr).GetField("talker_gender", Private).SetValue(manager, gender);
             }
             return manager;
         }

@@ -641,7 +641,7 @@ namespace TalviTec.MediaDEPO.Author.ProjectManager
                                         {
                                             searchState++;
                                         }
-                                        else if (nowString.ToUpper() == "d")
+                                        else if (nowString.ToLower() == "d")
                                         {
                                             searchState = 1;
                                         }
@@ -655,7 +655,7 @@ namespace TalviTec.MediaDEPO.Author.ProjectManager
                                         {
                                             searchState++;
                                         }
-                                        else if (nowString.ToUpper() == "d")
+                                        else if (nowString.ToLower() == "d")
                                         {
                                             searchState = 1;
                                         }
@@ -669,7 +669,7 @@ namespace TalviTec.MediaDEPO.Author.ProjectManager
                                         {
                                             dFlag = true;
                                         }
-                                        if (nowString.ToUpper() == "d")
+                                        if (nowString.ToLower() == "d")
                                         {
                                             searchState = 1;
                                         }
@@ -694,7 +694,8 @@ namespace TalviTec.MediaDEPO.Author.ProjectManager
                                 if (dFlag)
                                 {
                                     int datalength = System.BitConverter.ToInt32(br.ReadBytes(4), 0);
-                                    int bytesPerSec = osthz * ost * blockalign;
+                                    // The block align already counts every channel's bytes.
+                                    int bytesPerSec = osthz * blockalign;
                                     // Milliseconds are datalength divided by bytesPerSec, times
                                     // 1000. The cast truncates toward zero.
                                     narrationData.Duration = (int)((double)datalength / (double)bytesPerSec * 1000);
