@@ -100,8 +100,10 @@ namespace TalviTec.MediaDEPO.Author.Encode
 		{
 			try
 			{
-				// This overload does not run the CoInitialize, Init and device selection steps
-				// that the default-profile constructor runs.
+				// The same COM, handler and device steps as the default-profile constructor.
+				CaptureHandler.CoInitialize(System.IntPtr.Zero);
+				CaptureHandler.Init();
+				DeviceHandler.SetDevice(DeviceHandler.GetCaptureDeviceList(DeviceType.Video)[0]);
 				SetProfile(profilePath);
 				SetFile(outputFile);
 			}
