@@ -94,7 +94,7 @@ namespace TalviTec.MediaDEPO.Author.ProjectDataManager
                     // PowerPoint is started late-bound through its ProgID, so no interop assembly
                     // is referenced; any failure to create it is reported as the application not
                     // being installed.
-                    objPowerPoint = Activator.CreateInstance(Type.GetTypeFromProgID("PowerPoint.Application"));
+                    objPowerPoint = Microsoft.VisualBasic.Interaction.CreateObject("PowerPoint.Application");
                 }
                 catch
                 {
