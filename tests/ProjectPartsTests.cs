@@ -4,7 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading;
-using System.Xml.Serialization;
+using TalviTec.MediaDEPO.Author.ProjectConvert;
 using TalviTec.MediaDEPO.Author.ProjectDataManager;
 using TalviTec.MediaDEPO.Author.Ui.Logics;
 using TalviTec.MediaDEPO.Framework;
@@ -98,12 +98,9 @@ namespace TalviTec.MediaDEPO.Author.Tests
             Assert.Equal(1000, layers.GetAllDuration());
             project.Save();
 
-            using (FileStream s = File.OpenRead(Path.Combine(folder, "project", "videoSrc.xml")))
-            {
-                List<VideoSrc> videos = (List<VideoSrc>)new XmlSerializer(typeof(List<VideoSrc>)).Deserialize(s);
-                Assert.Single(videos);
-            }
-            Assert.True(File.Exists(Path.Combine(folder, "project", "audioSrc.xml")));
+            VideoSrc video = MediaSrcSerializer.VideoSourceDeeserialize(Path.Combine(folder, "project", "videoSrc.xml")).Single();
+            Assert.Equal(1000, video.Duration);
+            Assert.Single(MediaSrcSerializer.AudioSourceDeeserialize(Path.Combine(folder, "project", "audioSrc.xml")));
         }
 
         /// <summary>An easy-capture project as the recorder leaves it: its sound and a playlist of one capture with pointer samples.</summary>

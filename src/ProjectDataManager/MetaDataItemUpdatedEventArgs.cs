@@ -1,4 +1,5 @@
 using System;
+using TalviTec.MediaDEPO.Server;
 
 namespace TalviTec.MediaDEPO.Author.ProjectDataManager
 {
@@ -8,16 +9,16 @@ namespace TalviTec.MediaDEPO.Author.ProjectDataManager
 	public class MetaDataItemUpdatedEventArgs : EventArgs
 	{
 		#region field
-		private TalviTec.MediaDEPO.Server.MetaDataItem _metaDataItem;
+		private MetaDataItem _metaDataItem;
 		#endregion
 
-		public MetaDataItemUpdatedEventArgs(TalviTec.MediaDEPO.Server.MetaDataItem metaDataItem)
+		public MetaDataItemUpdatedEventArgs(MetaDataItem metaDataItem)
 		{
 			_metaDataItem = metaDataItem;
 		}
 
 
-		public TalviTec.MediaDEPO.Server.MetaDataItem MetaDataItem
+		public MetaDataItem MetaDataItem
 		{
 			get { return _metaDataItem; }
 		}
