@@ -42,7 +42,7 @@ namespace TalviTec.MediaDEPO.Author.DocuWorks
         /// <summary>
         /// Size of a page (1-based) in pixels.
         /// </summary>
-        public Size GetPageSize(int page)
+        private Size GetPageSize(int page)
         {
             return A4;
         }

@@ -52,14 +52,12 @@ namespace System.Speech.Synthesis
 
     public class VoiceInfo
     {
-        internal VoiceInfo(string name, CultureInfo culture, VoiceGender gender)
+        internal VoiceInfo(CultureInfo culture, VoiceGender gender)
         {
-            Name = name;
             Culture = culture;
             Gender = gender;
         }
 
-        public string Name { get; private set; }
         public CultureInfo Culture { get; private set; }
         public VoiceGender Gender { get; private set; }
     }
@@ -184,14 +182,14 @@ namespace System.Speech.Synthesis
                     continue;
                 }
                 VoiceGender gender = columns[2].EndsWith("F") ? VoiceGender.Female : VoiceGender.Male;
-                voices.Add(new InstalledVoice(new VoiceInfo(columns[3], culture, gender)));
+                voices.Add(new InstalledVoice(new VoiceInfo(culture, gender)));
                 if (gender == VoiceGender.Male && hasFemaleVariant)
                 {
-                    voices.Add(new InstalledVoice(new VoiceInfo(columns[3], culture, VoiceGender.Female)));
+                    voices.Add(new InstalledVoice(new VoiceInfo(culture, VoiceGender.Female)));
                 }
                 else if (gender == VoiceGender.Female && hasMaleVariant)
                 {
-                    voices.Add(new InstalledVoice(new VoiceInfo(columns[3], culture, VoiceGender.Male)));
+                    voices.Add(new InstalledVoice(new VoiceInfo(culture, VoiceGender.Male)));
                 }
             }
             return voices.AsReadOnly();

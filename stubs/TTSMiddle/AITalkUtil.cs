@@ -21,7 +21,6 @@ namespace TalviTec.MediaDEPO.Author.TTSMiddle
         NOT_INITIALIZED = -10,
         LICENCE_REFUSED = -100,
         FILE_NOT_FOUND = -1001,
-        SYNTHESIS_FAILED = -2000,
     }
 
     public enum AIAudioResultCode
