@@ -48,7 +48,7 @@ namespace TalviTec.MediaDEPO.Author.Tests
 
             reopened.Mode = VideoProjectMode.EasyCapture;
             reopened.Save();
-            Assert.Equal(VideoProjectMode.EasyCapture, TestUtil.LoadVideoProject(folder).Mode);
+            Assert.Equal(VideoProjectMode.EasyCapture, TestUtil.LoadVideoProject(folder, false).Mode);
         }
 
         [Fact]
