@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using TalviTec.MediaDEPO.Author.Encode;
 using TalviTec.MediaDEPO.Author.ProjectDataManager;
 using TalviTec.MediaDEPO.Author.SettingsManager;
@@ -101,6 +102,25 @@ namespace TalviTec.MediaDEPO.Author.Tests
             Assert.True(info.HasAudio);
             Assert.Equal("h264/AAC", info.MediaType);
             Assert.ThrowsAny<Exception>(() => new MediaFileInfo().GetMediaInfo(video + ".missing"));
+        }
+
+        [Fact]
+        public void MaterialSourcesKeepTheirDataThroughXml()
+        {
+            MdMaterial material = new MdMaterial { MaterialType = 1, OptionFlag = 0x18, DataSize = 42, ModifiedDateTime = new DateTime(2021, 5, 6, 7, 8, 9) };
+            MdSource source = new MdSource { SourceId = 3, Title = "t", URL = "v.wmv", MimeType = "video/x-ms-wmv", TypeId = (int)FolderType.WmvFile };
+            source.SetData("BandWidthId", 2);
+            source.SetData("Note", "abc");
+            material.Sources = new[] { source };
+            MdMaterial read = new MdMaterial();
+            read.Parse(material.ToXml());
+            Assert.Equal(new DateTime(2021, 5, 6, 7, 8, 9), read.ModifiedDateTime);
+            Assert.Equal(0x18, read.OptionFlag);
+            MdSource back = read.Sources.Single();
+            Assert.Equal(2, (int)back.GetData("BandWidthId"));
+            Assert.Equal("abc", back.GetData("Note"));
+            Assert.Null(back.GetData("missing"));
+            Assert.Equal(FolderType.WMVSTREAMING, (FolderType)back.TypeId);
         }
     }
 }

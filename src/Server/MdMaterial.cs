@@ -78,9 +78,6 @@ namespace TalviTec.MediaDEPO.Server
             List<MdSource> list = new List<MdSource>();
             foreach (string sourceXml in sources)
             {
-                XmlDocument doc = new XmlDocument();
-                doc.XmlResolver = null;
-                doc.LoadXml(sourceXml);
                 XmlUtility su = new XmlUtility(sourceXml);
                 MdSource source = new MdSource();
                 source.SourceId = XmlOption.ToInt(su.GetInnerText("/source/sourceId"), 0);
@@ -89,16 +86,20 @@ namespace TalviTec.MediaDEPO.Server
                 source.MimeType = su.GetInnerText("/source/mimeType");
                 source.URL = su.GetInnerText("/source/url");
                 source.TypeId = XmlOption.ToInt(su.GetInnerText("/source/typeId"), 0);
-                foreach (XmlElement data in doc.SelectNodes("/source/data"))
+                // 付加データは数値なら Int32 として戻す(帯域などは列挙値として読まれる)
+                foreach (string dataXml in su.GetOuterXmlArray("/source/data") ?? new string[0])
                 {
+                    XmlUtility du = new XmlUtility(dataXml);
+                    string key = du.GetInnerText("/data/@key");
+                    string text = du.GetInnerText("/data");
                     int number;
-                    if (int.TryParse(data.InnerText, NumberStyles.Integer, CultureInfo.InvariantCulture, out number))
+                    if (int.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out number))
                     {
-                        source.SetData(data.GetAttribute("key"), number);
+                        source.SetData(key, number);
                     }
                     else
                     {
-                        source.SetData(data.GetAttribute("key"), data.InnerText);
+                        source.SetData(key, text);
                     }
                 }
                 list.Add(source);
