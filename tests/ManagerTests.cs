@@ -114,7 +114,18 @@ namespace TalviTec.MediaDEPO.Author.Tests
         {
             string file;
             LiveMgr manager = ProjectWithSlide(out file);
+            // a.mp4 (3 s) at 0 and b.mp4 (2 s) at 4 s: the second between them is black and silent
+            SourceLayers layers = ((VideoProject)manager.Project).SourceLayers;
+            string clips = TestUtil.NewFolder();
+            foreach (string name in new[] { "a.mp4", "b.mp4" })
+            {
+                int layer = layers.AddSourceLayer(false);
+                long seconds = name == "a.mp4" ? 3 : 2;
+                SourceData clip = new SourceData { Path = TestUtil.Video(clips, name, seconds), Duration = seconds * 1000, HasVideo = true, HasAudio = true };
+                layers.SetSource(layer, name == "a.mp4" ? 0 : 4000, clip);
+            }
             string daf = Path.Combine(TestUtil.NewFolder(), "out.daf");
+            File.WriteAllText(daf, "an earlier file");
             Assert.Null(Wait(h => manager.CreateDafCompleted += h, () => manager.CreateDafAsync(daf, 0)));
 
             string folder = Path.Combine(TestUtil.NewFolder(), "x");
@@ -125,7 +136,7 @@ namespace TalviTec.MediaDEPO.Author.Tests
             Assert.Equal("スライド", project.SyncData.Slides.Single().Title);
             Ui.Logics.MediaFileInfo rendered = new Ui.Logics.MediaFileInfo();
             rendered.GetMediaInfo(Path.Combine(folder, AuthorMiddleRsc.WMV_FOLDER_LOWER_PATH, "video.mp4"));
-            Assert.InRange(rendered.Duration, 1800, 2300);
+            Assert.InRange(rendered.Duration, 5800, 6300);
 
             ManualResetEvent done = new ManualResetEvent(false);
             Exception error = null;
@@ -156,6 +167,12 @@ namespace TalviTec.MediaDEPO.Author.Tests
             material.Parse(File.ReadAllText(Path.Combine(folder, AuthorMiddleRsc.MATERIAL_XML_LOWER_PATH)));
             Assert.Equal(1, material.MaterialType);
             Assert.Equal("video.mp4", material.Sources.Single().URL);
+
+            // aborted at its first progress event, after the video is made: no DAF is left
+            string aborted = Path.Combine(work, "aborted.daf");
+            depo.CreateDafFromVideoProgress += (s, e) => depo.CreateDafFromFileAbort();
+            Assert.IsType<AbortException>(Wait(h => depo.CreateDafFromVideoCompleted += h, () => depo.CreateDafFromVideoAsync(aborted, work, new DafParameter { ProfileNo = 1 }, video, meta)));
+            Assert.False(File.Exists(aborted));
 
             string file;
             ProjectWithSlide(out file);

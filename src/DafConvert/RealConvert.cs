@@ -125,29 +125,32 @@ namespace TalviTec.MediaDEPO.Author.DafConvert
             List<long> starts = new List<long>();
             List<long> durations = new List<long>();
             string wmvFolder = Path.Combine(projectPath, AuthorMiddleRsc.WMV_FOLDER_LOWER_PATH);
+            // An entry with an empty path is a gap in the timeline; it stays in the list as an empty
+            // file name, which is rendered as black and silence for its duration.
             foreach (VideoSrc src in MediaSrcSerializer.VideoSourceDeeserialize(Path.Combine(projectPath, "project", "videoSrc.xml")))
             {
-                if (string.IsNullOrEmpty(src.FilePath))
-                {
-                    continue;
-                }
-                files.Add(Path.IsPathRooted(src.FilePath) ? src.FilePath : Path.Combine(wmvFolder, src.FilePath));
+                files.Add(string.IsNullOrEmpty(src.FilePath) ? "" : Path.IsPathRooted(src.FilePath) ? src.FilePath : Path.Combine(wmvFolder, src.FilePath));
                 starts.Add(src.SourceStartTime);
                 durations.Add(src.Duration);
             }
             string name = VIDEO_FILE_NAME;
-            if (files.Count == 0)
+            if (files.TrueForAll(string.IsNullOrEmpty))
             {
+                files.Clear();
+                starts.Clear();
+                durations.Clear();
                 name = SOUND_FILE_NAME;
                 foreach (AudioSrc src in MediaSrcSerializer.AudioSourceDeeserialize(Path.Combine(projectPath, "project", "audioSrc.xml")))
                 {
-                    if (string.IsNullOrEmpty(src.FilePath))
-                    {
-                        continue;
-                    }
-                    files.Add(Path.IsPathRooted(src.FilePath) ? src.FilePath : Path.Combine(wmvFolder, src.FilePath));
+                    files.Add(string.IsNullOrEmpty(src.FilePath) ? "" : Path.IsPathRooted(src.FilePath) ? src.FilePath : Path.Combine(wmvFolder, src.FilePath));
                     starts.Add(src.SourceStartTime);
                     durations.Add(src.Duration);
+                }
+                if (files.TrueForAll(string.IsNullOrEmpty))
+                {
+                    files.Clear();
+                    starts.Clear();
+                    durations.Clear();
                 }
             }
             if (files.Count == 0 && sourceVideo != null)
@@ -217,32 +220,44 @@ namespace TalviTec.MediaDEPO.Author.DafConvert
         private void WriteDaf(string dafFilePath, string folder)
         {
             string basePath = Path.GetFullPath(folder).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
-            using (DafStream daf = new DafStream(dafFilePath, false))
+            try
             {
-                foreach (string file in Directory.GetFiles(basePath, "*", SearchOption.AllDirectories))
+                using (DafStream daf = new DafStream(dafFilePath, false))
                 {
-                    CheckAbort();
-                    string relative = file.Substring(basePath.Length).Replace(Path.DirectorySeparatorChar, '/');
-                    string[] parts = relative.Split('/');
-                    string type = parts.Length > 1 ? parts[0] : "";
-                    if (Path.GetExtension(relative) == ".xml" && relative == relative.ToLower())
+                    foreach (string file in Directory.GetFiles(basePath, "*", SearchOption.AllDirectories))
                     {
-                        DafEntry entry = new DafEntry();
-                        entry.EntryType = type;
-                        entry.EntryName = parts.Length > 1 ? relative.Substring(type.Length + 1) : relative;
-                        daf.WriteEntry(entry, File.ReadAllText(file));
+                        CheckAbort();
+                        string relative = file.Substring(basePath.Length).Replace(Path.DirectorySeparatorChar, '/');
+                        string[] parts = relative.Split('/');
+                        string type = parts.Length > 1 ? parts[0] : "";
+                        if (Path.GetExtension(relative) == ".xml" && relative == relative.ToLower())
+                        {
+                            DafEntry entry = new DafEntry();
+                            entry.EntryType = type;
+                            entry.EntryName = parts.Length > 1 ? relative.Substring(type.Length + 1) : relative;
+                            daf.WriteEntry(entry, File.ReadAllText(file));
+                        }
+                        else
+                        {
+                            DafFileEntry entry = new DafFileEntry();
+                            entry.EntryType = type;
+                            entry.SubType = parts.Length > 2 ? string.Join("/", parts, 1, parts.Length - 2) : null;
+                            entry.EntryName = parts[parts.Length - 1];
+                            daf.WriteEntry(entry, file);
+                        }
+                        OnProgress();
                     }
-                    else
-                    {
-                        DafFileEntry entry = new DafFileEntry();
-                        entry.EntryType = type;
-                        entry.SubType = parts.Length > 2 ? string.Join("/", parts, 1, parts.Length - 2) : null;
-                        entry.EntryName = parts[parts.Length - 1];
-                        daf.WriteEntry(entry, file);
-                    }
-                    OnProgress();
+                    daf.Close();
                 }
-                daf.Close();
+            }
+            catch
+            {
+                // A failed or aborted DAF leaves no file behind.
+                if (File.Exists(dafFilePath))
+                {
+                    File.Delete(dafFilePath);
+                }
+                throw;
             }
         }
 

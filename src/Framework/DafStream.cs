@@ -23,14 +23,14 @@ namespace TalviTec.MediaDEPO.Framework
         /// DAFファイルを開きます。
         /// </summary>
         /// <param name="dafFilePath">DAFファイルのパス</param>
-        /// <param name="isRead">trueなら読み込み、falseなら新規作成</param>
+        /// <param name="isRead">trueなら読み込み、falseなら新規作成(既存のファイルは置き換えます)</param>
         public DafStream(string dafFilePath, bool isRead)
         {
             try
             {
                 _archive = isRead
                     ? ZipFile.OpenRead(dafFilePath)
-                    : ZipFile.Open(dafFilePath, ZipArchiveMode.Create);
+                    : new ZipArchive(File.Create(dafFilePath), ZipArchiveMode.Create);
             }
             catch (InvalidDataException ex)
             {

@@ -114,14 +114,15 @@ namespace TalviTec.MediaDEPO.Author.DafConvert
         /// <summary>
         /// Joins segments of media files (each from its start for its duration, in milliseconds)
         /// into one MP4 file. With video, every segment is scaled to the first video's frame size;
-        /// a segment without sound gets silence.
+        /// a segment without sound gets silence. An empty file name is no input: black picture
+        /// and silence for its duration.
         /// </summary>
         public static void JoinSegments(IList<string> files, IList<long> starts, IList<long> durations, string outputPath)
         {
             KFMediaInfo first = null;
             foreach (string file in files)
             {
-                KFMediaInfo info = GetMediaInfo(file);
+                KFMediaInfo info = file.Length > 0 ? GetMediaInfo(file) : new KFMediaInfo();
                 if (info.videoCodec != -1)
                 {
                     first = info;
@@ -131,16 +132,21 @@ namespace TalviTec.MediaDEPO.Author.DafConvert
             System.Text.StringBuilder inputs = new System.Text.StringBuilder();
             System.Text.StringBuilder filter = new System.Text.StringBuilder();
             System.Text.StringBuilder concat = new System.Text.StringBuilder();
+            int input = 0;
             for (int i = 0; i < files.Count; i++)
             {
                 string seconds = (durations[i] / 1000.0).ToString(CultureInfo.InvariantCulture);
-                inputs.AppendFormat("-ss {0} -t {1} -i {2} ", (starts[i] / 1000.0).ToString(CultureInfo.InvariantCulture), seconds, ExternalTool.Quote(files[i]));
-                KFMediaInfo info = GetMediaInfo(files[i]);
+                KFMediaInfo info = new KFMediaInfo();
+                if (files[i].Length > 0)
+                {
+                    inputs.AppendFormat("-ss {0} -t {1} -i {2} ", (starts[i] / 1000.0).ToString(CultureInfo.InvariantCulture), seconds, ExternalTool.Quote(files[i]));
+                    info = GetMediaInfo(files[i]);
+                }
                 if (first != null)
                 {
                     if (info.videoCodec != -1)
                     {
-                        filter.AppendFormat("[{0}:v]scale={1}:{2},setsar=1,fps=25[v{0}];", i, first.frameWidth, first.frameHeight);
+                        filter.AppendFormat("[{3}:v]scale={1}:{2},setsar=1,fps=25[v{0}];", i, first.frameWidth, first.frameHeight, input);
                     }
                     else
                     {
@@ -150,13 +156,17 @@ namespace TalviTec.MediaDEPO.Author.DafConvert
                 }
                 if (info.audioCodec != -1)
                 {
-                    filter.AppendFormat("[{0}:a]aresample=44100,aformat=channel_layouts=stereo[a{0}];", i);
+                    filter.AppendFormat("[{1}:a]aresample=44100,aformat=channel_layouts=stereo[a{0}];", i, input);
                 }
                 else
                 {
                     filter.AppendFormat("anullsrc=r=44100:cl=stereo,atrim=duration={1}[a{0}];", i, seconds);
                 }
                 concat.AppendFormat("[a{0}]", i);
+                if (files[i].Length > 0)
+                {
+                    input++;
+                }
             }
             filter.Append(concat).AppendFormat("concat=n={0}:v={1}:a=1", files.Count, first != null ? 1 : 0);
             string codecs = first != null ? "-c:v libx264 -pix_fmt yuv420p -c:a aac" : "-vn -c:a aac";
