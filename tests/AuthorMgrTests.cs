@@ -46,6 +46,15 @@ namespace TalviTec.MediaDEPO.Author.Tests
             string title = ((IVideoProject)manager.Project).MetaData.MetaDataItem.Title;
             Assert.StartsWith("Title_" + DateTime.Now.ToString("yyyyMMdd"), title);
             Assert.False(manager.IsDirty);
+            List<bool> dirty = new List<bool>();
+            manager.IsDirtyPropertyChanged += (s, e) => dirty.Add(e.IsDirty);
+            MetaDataItem meta = ((IVideoProject)manager.Project).MetaData.MetaDataItem;
+            meta.Title = "変更";
+            ((IVideoProject)manager.Project).MetaData.UpdateMetaDataItem(meta);
+            Assert.True(manager.IsDirty);
+            Assert.Equal(new[] { true }, dirty);
+            Assert.Null(ManagerTests.Wait(h => manager.SaveProjectCompleted += h, () => manager.SaveProjectAsync(Path.Combine(TestUtil.NewFolder(), "p.prj"))));
+            Assert.False(manager.IsDirty);
 
             manager.CreateNewDocumentProject();
             Assert.IsType<DocumentProject>(manager.Project);

@@ -188,6 +188,28 @@ namespace TalviTec.MediaDEPO.Author.Tests
         }
 
         [Fact]
+        public void OpenProjectRefusesAPackedFileWithAnEntryOutsideTheProject()
+        {
+            string file;
+            LiveMgr manager = NewLiveProject(out file);
+            Assert.Null(Wait(h => manager.SaveProjectCompleted += h, () => manager.SaveProjectAsync(file)));
+            string work = new SettingsManager.DepoSettings().WorkFolder;
+            foreach (string entry in new[] { "../", "doc/../../" })
+            {
+                string name = "escaped_" + Guid.NewGuid().ToString("N");
+                string packed = Path.Combine(TestUtil.NewFolder(), "evil.prj");
+                File.Copy(file, packed);
+                using (System.IO.Compression.ZipArchive zip = System.IO.Compression.ZipFile.Open(packed, System.IO.Compression.ZipArchiveMode.Update))
+                {
+                    using (StreamWriter writer = new StreamWriter(zip.CreateEntry(entry + name).Open())) writer.Write("x");
+                }
+                Assert.IsType<MdApplicationException>(Wait(h => manager.OpenProjectCompleted += h, () => manager.OpenProjectAsync(packed)));
+                Assert.Null(manager.Project);
+                Assert.False(File.Exists(Path.Combine(work, name)));
+            }
+        }
+
+        [Fact]
         public void DafExtractorRefusesAnEntryOutsideTheDestination()
         {
             string work = TestUtil.NewFolder();

@@ -32,7 +32,8 @@ namespace TalviTec.MediaDEPO.Author.Tests
             CaptionDataTable table = project.CaptionDataTable;
             table.AddCaptionData(Caption(table, 30000, 31000));
             table.AddCaptionData(Caption(table, 12000, 13000));
-            Assert.Equal(12000, table.GetAddCaptionEndTime(5000));
+            table.AddCaptionData(Caption(table, 8000, 9000));
+            Assert.Equal(8000, table.GetAddCaptionEndTime(5000));
             CaptionData first = table.GetCaptionDataList().First();
             first.Caption = "変更";
             table.UpdateCaptionData(false, first);
@@ -47,6 +48,54 @@ namespace TalviTec.MediaDEPO.Author.Tests
             reopened.CaptionDataTable.ClearCaptionData();
             reopened.Save();
             Assert.Equal(0, TestUtil.LoadVideoProject(folder).CaptionDataTable.Count);
+        }
+
+        [Fact]
+        public void InsertedTimeMovesLaterDataAndCuttingItBringsThemBack()
+        {
+            VideoProject project = TestUtil.LoadVideoProject(TestUtil.NewProjectFolderWithVideo());
+            TestUtil.ImportSlides(project.SyncData, new SyncSlide(SlidePageType.IMG, "頁", TestUtil.Jpeg(TestUtil.NewFolder(), "p.jpg", 640, 480)));
+            int page = project.SyncData.GetPagesSortedByOrder()[0].PageId;
+            foreach (long position in new long[] { 1000, 20000, 30000, 30500 })
+            {
+                project.TimeIndexTable.AddTimeIndex(new TimeIndexItem { Title = "i" + position, Description = "", Position = position });
+            }
+            CaptionDataTable captions = project.CaptionDataTable;
+            captions.AddCaptionData(Caption(captions, 4000, 6000));
+            captions.AddCaptionData(Caption(captions, 20000, 21000));
+            captions.AddCaptionData(Caption(captions, 30000, 31000));
+            project.SyncData.AddSyncCommand(new PageCommand(0, page, 0));
+            project.SyncData.AddSyncCommand(new PageCommand(0, page, 20000));
+            int layer = project.SourceLayers.AddSourceLayer(false);
+            project.SourceLayers.SetSource(layer, 25000, new SourceData { Path = "/clip.mp4", Duration = 3000, HasVideo = true, HasAudio = true });
+            Func<long[]> indexes = () => project.TimeIndexTable.GetTimeIndexes().Select(i => i.Position).OrderBy(p => p).ToArray();
+            Func<long[]> spans = () => captions.GetCaptionDataList().OrderBy(c => c.StartTime).SelectMany(c => new[] { c.StartTime, c.EndTime }).ToArray();
+            Func<long[]> commands = () => project.SyncData.Commands.Select(c => c.Position).ToArray();
+
+            // 5 s inserted at 5 s
+            project.TimeIndexTable.AddSpacePadding(5000, 5000);
+            captions.AddSpacePadding(5000, 5000, 600000);
+            project.SyncData.OffsetSyncCommand(5000, 5000);
+            Assert.Equal(new long[] { 1000, 25000, 35000, 35500 }, indexes());
+            Assert.Equal(new long[] { 4000, 11000, 25000, 26000, 35000, 36000 }, spans());
+            Assert.Equal(new long[] { 0, 25000 }, commands());
+
+            // and cut again
+            project.TimeIndexTable.CutSpacePadding(5000, 10000);
+            captions.CutSpacePadding(5000, 10000);
+            project.SyncData.CutCommandPositionAdjust(5000, 10000);
+            project.SourceLayers.CutSpacePadding(project, 5000, 10000);
+            Assert.Equal(new long[] { 1000, 20000, 30000, 30500 }, indexes());
+            Assert.Equal(new long[] { 4000, 6000, 20000, 21000, 30000, 31000 }, spans());
+            Assert.Equal(new long[] { 0, 20000 }, commands());
+            Assert.Equal(20000, project.SourceLayers.GetSourceLayer(layer).SourceInfo.ValidateTimeInfoList.Single().StartTime);
+
+            // what lies inside a cut range is dropped; of the indexes there only the latest stays, at its start
+            project.TimeIndexTable.CutSpacePadding(29000, 32000);
+            captions.CutSpacePadding(29000, 32000);
+            Assert.Equal(new long[] { 1000, 20000, 29000 }, indexes());
+            Assert.Equal("i30500", project.TimeIndexTable.GetTimeIndexes().Single(i => i.Position == 29000).Title);
+            Assert.Equal(new long[] { 4000, 6000, 20000, 21000 }, spans());
         }
 
         [Fact]
@@ -162,6 +211,49 @@ namespace TalviTec.MediaDEPO.Author.Tests
             ImportCaptures(reopened.VoiceImageData, "次", new CaptureInfo { Title = "c", Url = TestUtil.Jpeg(src, "c.jpg", 640, 480) });
             Assert.Equal(3, reopened.VoiceImageData.GetCaptureInfoList().Count);
             Assert.Contains(reopened.VoiceImageData.GetCaptureInfoList(), c => c.Title == "次");
+        }
+
+        [Fact]
+        public void UndoRestoresNarrationsCaptionsAndCaptureCommands()
+        {
+            VideoProject project = TestUtil.LoadVideoProject(TestUtil.NewProjectFolderWithVideo());
+            NarrationDatas narrations = project.NarrationDatas;
+            foreach (int id in new[] { project.SourceLayers.AddSourceLayer(false), project.SourceLayers.AddSourceLayer(false) })
+            {
+                narrations.AddNarrationData(new NarrationData(id) { NarrationText = "n" + id, TalkerName = "akari_16", StartTime = id * 10000, Duration = 3000 });
+            }
+            CaptionDataTable captions = project.CaptionDataTable;
+            captions.AddCaptionData(Caption(captions, 1000, 2000));
+            captions.AddCaptionData(Caption(captions, 5000, 6000));
+            List<NarrationData> savedNarrations = narrations.GetNarrationDataList();
+            SourceLayerData[] savedLayers = project.SourceLayers.GetSourceLayers();
+            List<CaptionData> savedCaptions = captions.GetCaptionDataList();
+            Func<string> state = () => string.Join(";", narrations.GetNarrationDataList().Select(n => n.NarrationId + "@" + n.StartTime))
+                + "|" + string.Join(";", project.SourceLayers.GetSourceLayers().SelectMany(l => l.SourceInfo.ValidateTimeInfoList.Select(v => l.LayerId + "@" + v.StartTime + "-" + v.EndTime)))
+                + "|" + string.Join(";", captions.GetCaptionDataList().Select(c => c.Caption + "@" + c.StartTime + "-" + c.EndTime));
+            string before = state();
+
+            NarrationData moved = savedNarrations[0];
+            narrations.UpdateNarrationData(new NarrationData(moved.NarrationId) { NarrationText = moved.NarrationText, TalkerName = moved.TalkerName, StartTime = 50000, Duration = 3000 });
+            narrations.RemoveNarrationData(savedNarrations[1].NarrationId);
+            CaptionData caption = savedCaptions[0];
+            captions.UpdateCaptionData(false, new CaptionData(caption.CaptionId) { Caption = "変更", StartTime = 1500, EndTime = 2500 });
+            captions.RemoveCaptionData(false, savedCaptions[1].CaptionId);
+            Assert.NotEqual(before, state());
+            narrations.UndoNarrationDataList(savedNarrations);
+            project.SourceLayers.UpdateSourceLayers(savedLayers);
+            captions.UndoCaptionDataList(savedCaptions);
+            Assert.Equal(before, state());
+
+            VoiceImageData capture = TestUtil.LoadVideoProject(EasyCaptureFolder(), false).VoiceImageData;
+            List<ICaptureCommand> commands = capture.GetCaptureCommandList();
+            List<VoiceImageItem> items = capture.GetVoiceImageItemList();
+            capture.RemoveCaptureCommand(commands.Single().CommandId, true);
+            Assert.Empty(capture.GetCaptureCommandList());
+            Assert.Empty(capture.GetVoiceImagePointerList());
+            capture.UndoCaptureCommand(commands, items, capture.NextCommandId);
+            Assert.Equal(commands.Single().CommandId, capture.GetCaptureCommandList().Single().CommandId);
+            Assert.Equal(2, capture.GetVoiceImagePointerList().Count);
         }
 
         [Fact]

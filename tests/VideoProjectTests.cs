@@ -163,6 +163,39 @@ namespace TalviTec.MediaDEPO.Author.Tests
         }
 
         [Fact]
+        public void SlideDeliveryFlagsAreSetPerSlideAndSurviveReopen()
+        {
+            string folder;
+            VideoProject project = NewProject(out folder);
+            string src = TestUtil.NewFolder();
+            TestUtil.ImportSlides(project.SyncData, new SyncSlide(SlidePageType.WMV, "動画", TestUtil.Video(src, "clip.mp4", 1)),
+                new SyncSlide(SlidePageType.URL, "リンク", "http://localhost/"));
+            project.InspectDeliveryType();
+            Assert.False(project.LimitsImageDeliveryType);
+            TestUtil.ImportSlides(project.SyncData, new SyncSlide(SlidePageType.IMG, "画像", TestUtil.Jpeg(src, "i.jpg", 640, 480)));
+            project.InspectDeliveryType();
+            Assert.True(project.LimitsImageDeliveryType);
+
+            ISyncData data = project.SyncData;
+            int video = data.Slides.Single(s => s.SlideType == SlidePageType.WMV).SlideId;
+            int image = data.Slides.Single(s => s.SlideType == SlidePageType.IMG).SlideId;
+            data.SetAllSlideCanDownload(true);
+            Assert.Equal(new[] { true, false, true }, data.Slides.OrderBy(s => s.SlideId).Select(s => s.CanDownload));
+            data.SetSlideCanDownload(image, false);
+            Assert.Throws<MdDataNotFoundException>(() => data.SetSlideCanDownload(999, true));
+            data.SetSlideLimitsImageDeliveryType(video, true);
+            Assert.Equal(SlidePageType.IMG, data.Slides.Single(s => s.SlideId == video).Pages[0].PageType);
+            data.SetSlideLimitsImageDeliveryType(video, false);
+            Assert.Equal(SlidePageType.WMV, data.Slides.Single(s => s.SlideId == video).Pages[0].PageType);
+            data.SetSlideLimitsImageDeliveryType(video, true);
+            project.Save();
+
+            ISyncSlide[] slides = TestUtil.LoadVideoProject(folder).SyncData.Slides.OrderBy(s => s.SlideId).ToArray();
+            Assert.Equal(new[] { true, false, false }, slides.Select(s => s.CanDownload));
+            Assert.Equal(SlidePageType.IMG, slides[0].Pages[0].PageType);
+        }
+
+        [Fact]
         public void TimeIndexesAreLimitedAndSurviveReopen()
         {
             string folder;
