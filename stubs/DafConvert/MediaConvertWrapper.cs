@@ -1,6 +1,7 @@
 // Stand-in for the Windows Media Foundation media probe (MediaConvertWrapper.GetMediaInfo and
 // KFMediaInfo) and for the rendering of the delivered video: it hands the file on to ffprobe and
-// ffmpeg (Debian ffmpeg). Rendering joins the listed segments; it renders nothing more.
+// ffmpeg (Debian ffmpeg). Rendering joins the listed segments, a gap (no file) as black and silence;
+// it renders nothing more.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -119,16 +120,12 @@ namespace TalviTec.MediaDEPO.Author.DafConvert
         /// </summary>
         public static void JoinSegments(IList<string> files, IList<long> starts, IList<long> durations, string outputPath)
         {
-            KFMediaInfo first = null;
+            List<KFMediaInfo> infos = new List<KFMediaInfo>();
             foreach (string file in files)
             {
-                KFMediaInfo info = file.Length > 0 ? GetMediaInfo(file) : new KFMediaInfo();
-                if (info.videoCodec != -1)
-                {
-                    first = info;
-                    break;
-                }
+                infos.Add(file.Length > 0 ? GetMediaInfo(file) : new KFMediaInfo());
             }
+            KFMediaInfo first = infos.Find(info => info.videoCodec != -1);
             System.Text.StringBuilder inputs = new System.Text.StringBuilder();
             System.Text.StringBuilder filter = new System.Text.StringBuilder();
             System.Text.StringBuilder concat = new System.Text.StringBuilder();
@@ -136,11 +133,10 @@ namespace TalviTec.MediaDEPO.Author.DafConvert
             for (int i = 0; i < files.Count; i++)
             {
                 string seconds = (durations[i] / 1000.0).ToString(CultureInfo.InvariantCulture);
-                KFMediaInfo info = new KFMediaInfo();
+                KFMediaInfo info = infos[i];
                 if (files[i].Length > 0)
                 {
                     inputs.AppendFormat("-ss {0} -t {1} -i {2} ", (starts[i] / 1000.0).ToString(CultureInfo.InvariantCulture), seconds, ExternalTool.Quote(files[i]));
-                    info = GetMediaInfo(files[i]);
                 }
                 if (first != null)
                 {
