@@ -1060,10 +1060,8 @@ namespace TalviTec.MediaDEPO.Author.ProjectManager
                     builder.AppendSsmlMarkup(voiceEndXML);
                     synth.Speak(builder);
                     synth.SetOutputToNull();
-                    synth.SpeakCompleted += (object e, SpeakCompletedEventArgs args) =>
-                    {
-                        synthesizerUnload(synth);
-                    };
+                    // Speak is synchronous and raises no SpeakCompleted, so the synthesizer is released here.
+                    synthesizerUnload(synth);
                 }
                 catch(Exception e)
                 {
@@ -1080,12 +1078,14 @@ namespace TalviTec.MediaDEPO.Author.ProjectManager
 
         public bool CheckOSVersion()
         {
-            ManagementClass c = new ManagementClass("Win32_OperatingSystem");
-            ManagementObjectCollection moc = c.GetInstances();
             var version = "";
-            foreach (ManagementObject mo in moc)
+            using (ManagementClass c = new ManagementClass("Win32_OperatingSystem"))
+            using (ManagementObjectCollection moc = c.GetInstances())
             {
-                version = mo["Version"].ToString();
+                foreach (ManagementObject mo in moc)
+                {
+                    version = mo["Version"].ToString();
+                }
             }
             if (string.IsNullOrEmpty(version) || version.Split('.').Length == 0)
             {

@@ -266,12 +266,15 @@ namespace TalviTec.MediaDEPO.Author.ProjectManager
 
             ((ILiveProject)project).SetSourceVideo(sourceVideoInfo);
             // Setting the source video above may mark the project dirty. The saved flag is
-            // restored afterwards so an export does not count as an edit.
-            ExportProject(projectFilePath);
-
-            // This runs only when ExportProject returns normally. If it throws, the flag is left
-            // as the steps above set it.
-            SetDirty(isDirty);
+            // restored afterwards, also when the export fails, so an export does not count as an edit.
+            try
+            {
+                ExportProject(projectFilePath);
+            }
+            finally
+            {
+                SetDirty(isDirty);
+            }
         }
 
         #endregion

@@ -462,7 +462,7 @@ namespace TalviTec.MediaDEPO.Author.ProjectManager
                     {
                         if (!string.IsNullOrEmpty(audioSrc.FilePath) && !Path.IsPathRooted(audioSrc.FilePath))
                         {
-                            // strTmpFilePath holds the last video copy, if any. When the audio entry
+                            // strTmpFilePath holds the last copy, if any. When the audio entry
                             // names that same file, it is pointed at that copy and no new file is
                             // copied. This is what makes the single-source check below able to see
                             // equal paths; any other audio file gets a copy of its own.
@@ -481,6 +481,7 @@ namespace TalviTec.MediaDEPO.Author.ProjectManager
                                 {
                                     File.Copy(CombineInsideFolder(Path.Combine(currentProjectPath, "wmv"), audioSrc.FilePath), strTmpFilePath, true);
                                 }
+                                strTmpSourcePath = audioSrc.FilePath;
                             }
 
                             audioSrc.FilePath = strTmpFilePath;
@@ -782,8 +783,7 @@ namespace TalviTec.MediaDEPO.Author.ProjectManager
                 if (this.currentProjectPath != null)
                 {
                     // Deleting the extracted folder throws away any unsaved edits. Errors are
-                    // swallowed so the state below is always reset. Note that projectLoadComplete
-                    // is not cleared here.
+                    // swallowed so the state below is always reset.
                     Directory.Delete(this.currentProjectPath, true);
                 }
             }
@@ -795,6 +795,7 @@ namespace TalviTec.MediaDEPO.Author.ProjectManager
                 // The flag is zeroed directly instead of through SetDirty, so closing a dirty
                 // project raises no IsDirtyPropertyChanged event.
                 Interlocked.Exchange(ref this.isDirty, 0);
+                Interlocked.Exchange(ref this.projectLoadComplete, 0);
 
                 lock (this.lockProject)
                 {

@@ -20,7 +20,7 @@ namespace System.Management
         }
     }
 
-    public class ManagementObjectCollection : IEnumerable
+    public class ManagementObjectCollection : IEnumerable, IDisposable
     {
         private readonly List<ManagementObject> _objects;
 
@@ -33,9 +33,13 @@ namespace System.Management
         {
             return _objects.GetEnumerator();
         }
+
+        public void Dispose()
+        {
+        }
     }
 
-    public class ManagementClass
+    public class ManagementClass : IDisposable
     {
         private readonly string _path;
 
@@ -54,6 +58,10 @@ namespace System.Management
                 instances.Add(new ManagementObject(properties));
             }
             return new ManagementObjectCollection(instances);
+        }
+
+        public void Dispose()
+        {
         }
     }
 }

@@ -72,10 +72,6 @@ namespace System.Speech.Synthesis
         public VoiceInfo VoiceInfo { get; private set; }
     }
 
-    public class SpeakCompletedEventArgs : EventArgs
-    {
-    }
-
     /// <summary>
     /// A prompt as SSML body markup.
     /// </summary>
@@ -114,8 +110,6 @@ namespace System.Speech.Synthesis
         private string _outputPath;
         private SpeechAudioFormatInfo _format;
 
-        public event EventHandler<SpeakCompletedEventArgs> SpeakCompleted;
-
         public void SetOutputToWaveFile(string path, SpeechAudioFormatInfo formatInfo)
         {
             _outputPath = path;
@@ -151,10 +145,6 @@ namespace System.Speech.Synthesis
             finally
             {
                 Directory.Delete(folder, true);
-            }
-            if (SpeakCompleted != null)
-            {
-                SpeakCompleted(this, new SpeakCompletedEventArgs());
             }
         }
 
