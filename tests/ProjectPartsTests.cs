@@ -111,16 +111,25 @@ namespace TalviTec.MediaDEPO.Author.Tests
                 n.TalkerName = "akari_16";
                 n.StartTime = id * 10000;
                 n.Duration = 3000;
+                n.Volume = 1.5f;
                 project.NarrationDatas.AddNarrationData(n);
             }
             project.NarrationDatas.RemoveNarrationData(ids[0]);
-            project.Save();
+            TestUtil.InCommaCulture(project.Save);
 
             VideoProject reopened = TestUtil.LoadVideoProject(folder);
-            Assert.Equal("テキスト" + ids[1], reopened.NarrationDatas.GetNarrationDataList().Single().NarrationText);
+            NarrationData kept = reopened.NarrationDatas.GetNarrationDataList().Single();
+            Assert.Equal("テキスト" + ids[1], kept.NarrationText);
+            Assert.Equal(1.5f, kept.Volume);
+            string file = Path.Combine(folder, AuthorMiddleRsc.NARRATION_XML_LOWER_PATH);
+            string xml = File.ReadAllText(file);
             reopened.NarrationDatas.RemoveNarrationData(ids[1]);
             reopened.Save();
             Assert.Empty(TestUtil.LoadVideoProject(folder).NarrationDatas.GetNarrationDataList());
+
+            // a narration file that cannot be read is reported, not loaded as empty
+            File.WriteAllText(file, xml.Replace("<volume>1.5</volume>", "<volume>x</volume>"), Encoding.Unicode);
+            Assert.Throws<MdApplicationException>(() => TestUtil.LoadVideoProject(folder));
         }
 
         [Fact]

@@ -20,10 +20,11 @@ namespace TalviTec.MediaDEPO.Author.Tests
             return "<p:sp><p:nvSpPr><p:cNvPr id=\"" + id + "\" name=\"s" + id + "\"/><p:cNvSpPr/><p:nvPr>" + ph + "</p:nvPr></p:nvSpPr><p:txBody>" + body + "</p:txBody></p:sp>";
         }
 
-        private static string Click(int shape, int paragraph)
+        /// <summary>An entrance of the paragraph, or its exit when the paragraph is given as "x" and its number.</summary>
+        private static string Click(int shape, string paragraph)
         {
-            return "<p:par><p:cTn presetClass=\"entr\" nodeType=\"clickEffect\"><p:childTnLst><p:set><p:cBhvr><p:tgtEl><p:spTgt spid=\"" + shape
-                + "\"><p:txEl><p:pRg st=\"" + paragraph + "\" end=\"" + paragraph + "\"/></p:txEl></p:spTgt></p:tgtEl></p:cBhvr></p:set></p:childTnLst></p:cTn></p:par>";
+            return "<p:par><p:cTn presetClass=\"" + (paragraph[0] == 'x' ? "exit" : "entr") + "\" nodeType=\"clickEffect\"><p:childTnLst><p:set><p:cBhvr><p:tgtEl><p:spTgt spid=\"" + shape
+                + "\"><p:txEl><p:pRg st=\"" + paragraph.TrimStart('x') + "\" end=\"" + paragraph.TrimStart('x') + "\"/></p:txEl></p:spTgt></p:tgtEl></p:cBhvr></p:set></p:childTnLst></p:cTn></p:par>";
         }
 
         private static void Entry(ZipArchive zip, string name, string text)
@@ -46,7 +47,7 @@ namespace TalviTec.MediaDEPO.Author.Tests
                     rels.Append("<Relationship Id=\"rId" + i + "\" Type=\"http://schemas.openxmlformats.org/officeDocument/2006/relationships/slide\" Target=\"slides/slide" + i + ".xml\"/>");
                     Entry(zip, "ppt/slides/slide" + i + ".xml", "<p:sld " + Ns + "><p:cSld><p:spTree>" + Shape(2, "title", s[0]) + Shape(3, null, s[1].Split('|'))
                         + "</p:spTree></p:cSld><p:timing><p:tnLst><p:par><p:cTn nodeType=\"tmRoot\"><p:childTnLst><p:seq><p:cTn nodeType=\"mainSeq\"><p:childTnLst>"
-                        + string.Concat(s.Skip(3).Select(p => Click(3, int.Parse(p)))) + "</p:childTnLst></p:cTn></p:seq></p:childTnLst></p:cTn></p:par></p:tnLst></p:timing></p:sld>");
+                        + string.Concat(s.Skip(3).Select(p => Click(3, p))) + "</p:childTnLst></p:cTn></p:seq></p:childTnLst></p:cTn></p:par></p:tnLst></p:timing></p:sld>");
                     Entry(zip, "ppt/slides/_rels/slide" + i + ".xml.rels", "<Relationships xmlns=\"http://schemas.openxmlformats.org/package/2006/relationships\"><Relationship Id=\"rId1\" Type=\"http://schemas.openxmlformats.org/officeDocument/2006/relationships/notesSlide\" Target=\"../notesSlides/notesSlide" + i + ".xml\"/></Relationships>");
                     Entry(zip, "ppt/notesSlides/notesSlide" + i + ".xml", "<p:notes " + Ns + "><p:cSld><p:spTree>" + Shape(2, "sldImg") + Shape(3, "body", s[2]) + "</p:spTree></p:cSld></p:notes>");
                 }
@@ -67,18 +68,22 @@ namespace TalviTec.MediaDEPO.Author.Tests
         {
             string folder;
             VideoProject project = Project(out folder);
-            string deck = Pptx(TestUtil.NewFolder(), new[] { "はじめに", "本文", "ノート1" }, new[] { "手順", "一つ目|二つ目", "ノート2", "0", "1" });
+            string deck = Pptx(TestUtil.NewFolder(), new[] { "はじめに", "本文", "ノート1" }, new[] { "手順", "一つ目|二つ目", "ノート2", "0", "1" },
+                new[] { "退場", "残る|消える", "ノート3", "0", "x1" });
             var events = TestUtil.ImportSlides(project.SyncData, new SyncSlide(SlidePageType.PPT, "資料", deck));
             Assert.Null(events.Single().Exception);
             ISyncPage[] pages = project.SyncData.GetPagesSortedByOrder();
-            Assert.Equal(new[] { "はじめに", "手順", "手順", "手順" }, pages.Select(p => p.Title));
-            Assert.Equal(new[] { "ノート1", "ノート2", "ノート2", "ノート2" }, pages.Select(p => p.Note));
-            Assert.Equal(new[] { 0, 0, 1, 1 }, pages.Select(p => p.AnimationCount));
+            Assert.Equal(new[] { "はじめに", "手順", "手順", "手順", "退場", "退場", "退場" }, pages.Select(p => p.Title));
+            Assert.Equal(new[] { "ノート1", "ノート2", "ノート2", "ノート2", "ノート3", "ノート3", "ノート3" }, pages.Select(p => p.Note));
+            Assert.Equal(new[] { 0, 0, 1, 1, 0, 1, 1 }, pages.Select(p => p.AnimationCount));
             Assert.Contains("本文", pages[0].Text);
             Assert.DoesNotContain("一つ目", pages[1].Text);
             Assert.Contains("一つ目", pages[2].Text);
             Assert.DoesNotContain("二つ目", pages[2].Text);
             Assert.Contains("二つ目", pages[3].Text);
+            // a paragraph that leaves at the second click is there before the first
+            Assert.Equal(new[] { false, true, true }, pages.Skip(4).Select(p => p.Text.Contains("残る")));
+            Assert.Equal(new[] { true, true, false }, pages.Skip(4).Select(p => p.Text.Contains("消える")));
             ImgPage last = (ImgPage)pages[3];
             Assert.Equal(960, last.Width);
             Assert.Equal(720, last.Height);

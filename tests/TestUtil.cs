@@ -12,6 +12,21 @@ namespace TalviTec.MediaDEPO.Author.Tests
     /// <summary>Folders, files and project folders for the tests.</summary>
     internal static class TestUtil
     {
+        /// <summary>Runs the action with a current culture that writes a comma as its decimal mark.</summary>
+        internal static void InCommaCulture(Action action)
+        {
+            System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                action();
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
+
         internal static string NewFolder()
         {
             string path = Path.Combine(Path.GetTempPath(), "amtest_" + Guid.NewGuid().ToString("N"));

@@ -119,7 +119,10 @@ namespace TalviTec.MediaDEPO.Author.Tests
             Assert.Contains("の近くに別のコマンドがあります", near.Message);
             Assert.Throws<MdOperationForbiddenException>(() => data.AddSyncCommand(new PointerCommand(0, pages[2].PageId, 3000, 1, 1, PointerColor.Red, first)));
             Assert.Throws<MdParameterException>(() => data.AddSyncCommand(new PageCommand(0, page, 10L * 3600 * 1000)));
-            int pointer = data.AddSyncCommand(new PointerCommand(0, page, 1000, 1, 1, PointerColor.Red, first));
+            int pointer = 0;
+            TestUtil.InCommaCulture(() => pointer = data.AddSyncCommand(new PointerCommand(0, page, 1000, 1.5f, 12.25f, PointerColor.Red, first)));
+            IPointerCommand added = (IPointerCommand)data.GetSyncCommand(pointer);
+            Assert.Equal(new object[] { 1.5f, 12.25f, PointerColor.Red }, new object[] { added.X, added.Y, added.Color });
             int second = data.AddSyncCommand(new PageCommand(0, pages[1].PageId, 2000));
             data.AddSyncCommand(new PointerCommand(0, pages[1].PageId, 3000, 1, 1, PointerColor.Red, second));
             data.RemoveSyncCommand(false, second);
@@ -131,6 +134,10 @@ namespace TalviTec.MediaDEPO.Author.Tests
             }
             var over = Assert.Throws<MdOverLimitException>(() => data.AddSyncCommand(new PageCommand(0, page, 900000)));
             Assert.Equal(string.Format(AuthorMiddleRsc.MSG_EX_ADD_SYNC_COMMAND_MAXCOUNT, 500), over.Message);
+
+            // narration commands replace the whole scenario
+            data.AddSyncCommandForNarration(new System.Collections.Generic.List<ISyncCommand> { new PageCommand(0, page, 0), new PageCommand(0, pages[1].PageId, 1000) });
+            Assert.Equal(new long[] { 0, 1000 }, data.Commands.Select(c => c.Position));
         }
 
         [Fact]
@@ -142,16 +149,21 @@ namespace TalviTec.MediaDEPO.Author.Tests
             ISyncPage[] pages = project.SyncData.GetPagesSortedByOrder();
             project.SyncData.AddSyncCommand(new PageCommand(0, pages[0].PageId, 0));
             project.SyncData.AddSyncCommand(new PageCommand(0, pages[1].PageId, 2500));
+            project.SyncData.AddSyncCommand(new PointerCommand(0, pages[1].PageId, 3500, 1.5f, 12.25f, PointerColor.Red, 0));
             string script = Path.Combine(TestUtil.NewFolder(), "script.txt");
-            project.SyncData.ExportSyncCommandScript(script);
 
             VideoProject other = NewProject(out folder);
             ImportTwoJpegs(other);
             ScriptImportedEventArgs imported = null;
             other.SyncData.SyncCommandScriptImported += (s, e) => imported = e;
-            other.SyncData.ImportSyncCommandScript(script);
-            Assert.Equal(new long[] { 0, 2500 }, other.SyncData.Commands.Select(c => c.Position));
-            Assert.Equal(2, imported.CasesOfValid);
+            TestUtil.InCommaCulture(() =>
+            {
+                project.SyncData.ExportSyncCommandScript(script);
+                other.SyncData.ImportSyncCommandScript(script);
+            });
+            Assert.Equal(new long[] { 0, 2500, 3500 }, other.SyncData.Commands.Select(c => c.Position));
+            Assert.Equal(3, imported.CasesOfValid);
+            Assert.Equal(12.25f, ((IPointerCommand)other.SyncData.Commands.Last()).Y);
 
             string[] lines = File.ReadAllLines(script);
             File.WriteAllLines(script, new[] { lines[0], lines[1], "これはコマンドではない", lines[2], lines[3] });

@@ -2,6 +2,7 @@ using TalviTec.MediaDEPO.Framework;
 using TalviTec.MediaDEPO.Server;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Xml;
 
@@ -99,22 +100,20 @@ namespace TalviTec.MediaDEPO.Author.ProjectDataManager
                         newNarrationData.TalkerName = talkerName;
                         if (volume != null)
                         {
-                            // float.Parse uses the current culture, while ToXml writes floats with
-                            // ToString in the same culture, so files read back correctly only
-                            // under matching settings.
-                            newNarrationData.Volume = float.Parse(volume);
+                            // Numbers are read with a decimal point, as ToXml writes them in any culture.
+                            newNarrationData.Volume = float.Parse(volume, CultureInfo.InvariantCulture);
                         }
                         if (speed != null)
                         {
-                            newNarrationData.Speed = float.Parse(speed);
+                            newNarrationData.Speed = float.Parse(speed, CultureInfo.InvariantCulture);
                         }
                         if (pitch != null)
                         {
-                            newNarrationData.Pitch = float.Parse(pitch);
+                            newNarrationData.Pitch = float.Parse(pitch, CultureInfo.InvariantCulture);
                         }
                         if (range != null)
                         {
-                            newNarrationData.Range = float.Parse(range);
+                            newNarrationData.Range = float.Parse(range, CultureInfo.InvariantCulture);
                         }
                         if (duration != null)
                         {
@@ -136,12 +135,12 @@ namespace TalviTec.MediaDEPO.Author.ProjectDataManager
             }
             catch (Exception)
             {
-                // 先頭要素が特定できないならパースエラー。解析していたデータは初期化して返す。
+                // 先頭要素が特定できないならパースエラー。解析していたデータは初期化して例外を呼び出し元へ渡す。
                 Init();
 
-                // On any error, everything parsed so far is cleared. Load then continues with an
-                // empty list and does not throw.
-                return;
+                // On any error, everything parsed so far is cleared and the error goes on to Load,
+                // which reports it instead of marking the table clean.
+                throw;
             }
         }
 
@@ -684,7 +683,7 @@ namespace TalviTec.MediaDEPO.Author.ProjectDataManager
             if (innerText != null)
             {
                 node = doc.CreateElement(nodeName);
-                node.InnerText = innerText.ToString();
+                node.InnerText = Convert.ToString(innerText, CultureInfo.InvariantCulture);
 
                 // 親ノードに追加
                 parent.AppendChild(node);

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 using TalviTec.MediaDEPO.Server;
 
@@ -22,10 +23,9 @@ namespace TalviTec.MediaDEPO.Author.ProjectDataManager {
 			commandOption.ReferencePageId = pageId;
 			commandOption.Name = this.Name;
 			commandOption.Position = position;
-			// Coordinates use the format "00.0000", e.g. x 1.5, y 12.25 and color 2 give
-			// "01.5000,12.2500,2" under an invariant-style culture; the current culture decides
-			// the decimal mark.
-			commandOption.Argument = String.Format("{0},{1},{2}", x.ToString("00.0000"), y.ToString("00.0000"), (int)pointerColor);
+			// Coordinates use the format "00.0000" with a decimal point whatever the culture, e.g.
+			// x 1.5, y 12.25 and color 2 give "01.5000,12.2500,2".
+			commandOption.Argument = String.Format("{0},{1},{2}", x.ToString("00.0000", CultureInfo.InvariantCulture), y.ToString("00.0000", CultureInfo.InvariantCulture), (int)pointerColor);
 			_referenceCommandId = referenceCommandId;
 		}
 		public override SyncCommandType Type {
@@ -40,12 +40,12 @@ namespace TalviTec.MediaDEPO.Author.ProjectDataManager {
 		}
 
 		public float X {
-			// Parsing uses the current culture, matching the one used to write the argument; a
-			// short or malformed argument throws here.
-			get { return Single.Parse(commandOption.Argument.Split(',')[0]); }
+			// The argument is read with a decimal point, as it is written; a short or malformed
+			// argument throws here.
+			get { return Single.Parse(commandOption.Argument.Split(',')[0], CultureInfo.InvariantCulture); }
 		}
 		public float Y {
-			get { return Single.Parse(commandOption.Argument.Split(',')[1]); }
+			get { return Single.Parse(commandOption.Argument.Split(',')[1], CultureInfo.InvariantCulture); }
 		}
 		public PointerColor Color {
 			get { return (PointerColor)Int32.Parse(commandOption.Argument.Split(',')[2]); }

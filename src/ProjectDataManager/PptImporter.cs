@@ -1308,14 +1308,13 @@ namespace TalviTec.MediaDEPO.Author.ProjectDataManager
                 }
 
                 // 投影対象が0	アニメーションID*（-1）+1の板に変更							
-                if (exitTagCheck)
+                // Row 0 is row 1 before the first effect: its target is left as it is before an
+                // exit (-1) and hidden before an entrance (0).
+                for (int se = 1; se <= seqNum; se++)
                 {
-                    for (int se = 1; se <= seqNum; se++)
-                    {
-                        restatus[0, se - 1] = restatus[1, se - 1];
-                    }
-                    restatus[0, 0] = -1;
+                    restatus[0, se - 1] = restatus[1, se - 1];
                 }
+                restatus[0, 0] = exitTagCheck ? -1 : 0;
 
 
                 // One duplicate per step is inserted, so the source slide plus its copies give

@@ -7,6 +7,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.Configuration;
 using System.Collections.Generic;
+using System.Globalization;
 using TalviTec.MediaDEPO.Framework;
 using TalviTec.MediaDEPO.Server;
 
@@ -515,6 +516,8 @@ namespace TalviTec.MediaDEPO.Author.ProjectDataManager
 		/// <param name="syncCommands">List of the ISyncCommand</param>
 		public void AddSyncCommandForNarration(List<ISyncCommand> syncCommands)
 		{
+			commandDictionary.Clear();
+
 			// Each command is checked against the list as it grows, so later entries must also
 			// keep the 500 ms gap from earlier entries in this batch. An exception stops the
 			// batch, and the entries added so far stay in place.
@@ -697,8 +700,8 @@ namespace TalviTec.MediaDEPO.Author.ProjectDataManager
 				// Set argument from X,Y,flag property
 				string argment = string.Format(
 					"{0},{1},{2}",
-					tmpX.ToString("00.0000"),
-					tmpY.ToString("00.0000"),
+					tmpX.ToString("00.0000", CultureInfo.InvariantCulture),
+					tmpY.ToString("00.0000", CultureInfo.InvariantCulture),
 					(int)(tmpPointerColor)
 					);
 
@@ -1014,8 +1017,8 @@ namespace TalviTec.MediaDEPO.Author.ProjectDataManager
 
 										}
 
-										scriptCommandX = float.Parse(scriptCommandArguments[0]);
-										scriptCommandY = float.Parse(scriptCommandArguments[1]);
+										scriptCommandX = float.Parse(scriptCommandArguments[0], CultureInfo.InvariantCulture);
+										scriptCommandY = float.Parse(scriptCommandArguments[1], CultureInfo.InvariantCulture);
 
 										// Without a color the pointer is hidden and must be 0,0. A
 										// visible pointer needs x and y strictly between 0 and 100
