@@ -96,6 +96,9 @@ namespace TalviTec.MediaDEPO.Author.Tests
             Assert.Equal(new long[] { 1000, 20000, 29000 }, indexes());
             Assert.Equal("i30500", project.TimeIndexTable.GetTimeIndexes().Single(i => i.Position == 29000).Title);
             Assert.Equal(new long[] { 4000, 6000, 20000, 21000 }, spans());
+            project.TimeIndexTable.AddTimeIndex(new TimeIndexItem { Title = "i0", Description = "", Position = 0 });
+            project.TimeIndexTable.CutSpacePadding(0, 500);
+            Assert.Equal(new long[] { 0, 500, 19500, 28500 }, indexes());
         }
 
         [Fact]
@@ -220,6 +223,12 @@ namespace TalviTec.MediaDEPO.Author.Tests
             ImportCaptures(reopened.VoiceImageData, "次", new CaptureInfo { Title = "c", Url = TestUtil.Jpeg(src, "c.jpg", 640, 480) });
             Assert.Equal(3, reopened.VoiceImageData.GetCaptureInfoList().Count);
             Assert.Contains(reopened.VoiceImageData.GetCaptureInfoList(), c => c.Title == "次");
+
+            // captures stay when every page switch is removed, over two saves
+            reopened.VoiceImageData.ClearCaptureCommand();
+            reopened.Save();
+            TestUtil.LoadVideoProject(folder, false).Save();
+            Assert.Equal(3, TestUtil.LoadVideoProject(folder, false).VoiceImageData.GetCaptureInfoList().Count);
         }
 
         [Fact]

@@ -403,7 +403,7 @@ namespace TalviTec.MediaDEPO.Author.ProjectDataManager
                     // Startポジションと同一のポジションを持つ目次情報は削除する。
                     // ただしポジション（指定時間）が最新のものは、削除対象から除外する。
                     // さらにポジションを書き換える。
-                    if (latestPos < item.Position)
+                    if (latestIndexId == -1 || latestPos < item.Position)
                     {
                         latestPos = item.Position;
                         latestIndexId = item.IndexId;

@@ -570,11 +570,17 @@ namespace TalviTec.MediaDEPO.Author.ProjectDataManager
             this.soundFilePath = Path.Combine(projectPath, "wmv\\sound.mp4");
 
             // A project without the XML file still records its path, so Save can run later and
-            // create the file.
+            // create the file. Its captures, which Save keeps in captureInfo.xml, are read all the same.
             if (!File.Exists(path))
             {
                 this.fileExists = false;
                 this.projectPath = projectPath;
+                this.ParseCaptureInfo(projectPath);
+                foreach (CaptureInfo info in this._captureList)
+                {
+                    this.captureDictionary.Add(info.CaptureId, info);
+                    this._nextCaptureId = Math.Max(this._nextCaptureId, info.CaptureId + 1);
+                }
                 return;
             }
 
