@@ -143,7 +143,8 @@ namespace TalviTec.MediaDEPO.Author.Tests
             TestUtil.Video(Path.Combine(folder, AuthorMiddleRsc.WMV_FOLDER_LOWER_PATH), "video.mp4", 4);
             MdMaterial material = new MdMaterial();
             material.MaterialType = 1;
-            material.Sources = new[] { new MdSource { SourceId = 1, Title = "video.mp4", URL = "video.mp4", TypeId = (int)FolderType.WmvFile } };
+            material.Sources = new[] { new MdSource { SourceId = 1, Title = "sound.mp4", URL = "sound.mp4", TypeId = (int)FolderType.WmvFile },
+                new MdSource { SourceId = 2, Title = "video.mp4", URL = "video.mp4", TypeId = (int)FolderType.WmvFile } };
             string materialPath = Path.Combine(folder, AuthorMiddleRsc.MATERIAL_XML_LOWER_PATH);
             Directory.CreateDirectory(Path.GetDirectoryName(materialPath));
             File.WriteAllText(materialPath, material.ToXml(), Encoding.Unicode);
@@ -154,6 +155,7 @@ namespace TalviTec.MediaDEPO.Author.Tests
             Assert.InRange(layers.GetAllDuration(), 3900, 4200);
             layers.DivideValidateTimeInfo(1000);
             SourceLayerData layer = layers.GetSourceLayer(1);
+            Assert.True(layer.HasVideo);
             Assert.Equal(2, layer.SourceInfo.ValidateTimeInfoList.Count);
             layers.RemoveValidateTimeInfo(1, layer.SourceInfo.ValidateTimeInfoList[1].InfoId);
             Assert.Equal(1000, layers.GetAllDuration());
@@ -162,6 +164,12 @@ namespace TalviTec.MediaDEPO.Author.Tests
             VideoSrc video = MediaSrcSerializer.VideoSourceDeeserialize(Path.Combine(folder, "project", "videoSrc.xml")).Single();
             Assert.Equal(1000, video.Duration);
             Assert.Single(MediaSrcSerializer.AudioSourceDeeserialize(Path.Combine(folder, "project", "audioSrc.xml")));
+
+            // a layer file that cannot be read is reported, not loaded as one empty layer
+            string file = Path.Combine(folder, AuthorMiddleRsc.SOURCELAYERS_XML_LOWER_PATH);
+            Assert.Equal(1000, TestUtil.LoadVideoProject(folder).SourceLayers.GetAllDuration());
+            File.WriteAllText(file, File.ReadAllText(file).Replace("<layerId>1</layerId>", "<layerId>x</layerId>"), Encoding.Unicode);
+            Assert.Throws<MdApplicationException>(() => TestUtil.LoadVideoProject(folder));
         }
 
         /// <summary>An easy-capture project as the recorder leaves it: its sound and a playlist of one capture with pointer samples.</summary>

@@ -266,6 +266,7 @@ namespace TalviTec.MediaDEPO.Author.ProjectDataManager
                                 break;
                             case "video.mp4":
                                 mds = src;
+                                sourceData.HasVideo = true;
                                 break;
                             default:
                                 if (mds == null)
@@ -513,9 +514,10 @@ namespace TalviTec.MediaDEPO.Author.ProjectDataManager
             }
             catch (Exception)
             {
-                // Any parse failure throws away partly loaded layers and leaves exactly one empty
-                // layer.
+                // Any parse failure throws away partly loaded layers, leaves exactly one empty
+                // layer and goes on to Load, which reports it instead of marking the layers clean.
                 Init();
+                throw;
             }
         }
 
