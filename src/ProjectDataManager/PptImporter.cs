@@ -101,91 +101,93 @@ namespace TalviTec.MediaDEPO.Author.ProjectDataManager
                     throw new MdApplicationException(AuthorMiddleRsc.MSG_EX_PPT_NOT_INSTALLED);
                 }
 
-                // Version comes back as a string such as "16.0"; only the part before the first
-                // dot is parsed, so a version string without a dot makes Substring throw and the
-                // import fails through the outer catch.
-                string pptVersion = (String)objPowerPoint.GetType().InvokeMember(
-                    "Version",
-                    BindingFlags.GetProperty,
-                    null,
-                    objPowerPoint,
-                    new Object[]{}
-                    );
-
-                //バージョンが10以前のものはインストールされていない
-                int version = int.Parse(pptVersion.Substring(0,pptVersion.IndexOf('.')));
-                // Major versions below 10 are treated the same as a missing installation.
-                if (version < 10)
-                {
-                    throw new MdApplicationException(AuthorMiddleRsc.MSG_EX_PPT_NOT_INSTALLED);
-                }
-                #endregion
-
-                //オブジェクトチェック
-                Object pptPresentations = objPowerPoint.GetType().InvokeMember(
-                    "Presentations",
-                    BindingFlags.GetProperty,
-                    null,
-                    objPowerPoint,
-                    new Object[] { }
-                    );
-
                 Object pptPresentation = null;
 
-                //プレゼンテーションファイルが開けなかった場合の判定処理を追加
+                // Everything from here on is inside the try whose finally closes the presentation
+                // and releases PowerPoint.
                 try
                 {
-                    // The Open arguments are ReadOnly = false, Untitled = true and WithWindow =
-                    // false. The file must stay writable because ExtractAnimation duplicates,
-                    // edits and deletes slides in the opened copy.
-                    pptPresentation = pptPresentations.GetType().InvokeMember(
-                            "Open", BindingFlags.InvokeMethod,
+                    // Version comes back as a string such as "16.0"; only the part before the first
+                    // dot is parsed, so a version string without a dot makes Substring throw and the
+                    // import fails through the outer catch.
+                    string pptVersion = (String)objPowerPoint.GetType().InvokeMember(
+                        "Version",
+                        BindingFlags.GetProperty,
                         null,
-                        pptPresentations,
-                        new Object[] { strDestinationFilePath, MSO_FALSE, MSO_TRUE, MSO_FALSE }
+                        objPowerPoint,
+                        new Object[]{}
                         );
-                }
-                catch (System.Reflection.TargetInvocationException)
-                {
-                    try
+
+                    //バージョンが10以前のものはインストールされていない
+                    int version = int.Parse(pptVersion.Substring(0,pptVersion.IndexOf('.')));
+                    // Major versions below 10 are treated the same as a missing installation.
+                    if (version < 10)
                     {
-                        // pptPresentation is still null when Open throws, so this call always
-                        // fails and is swallowed; the import still ends with the open-failure
-                        // message.
-                        pptPresentation.GetType().InvokeMember(
-                            "Close", BindingFlags.InvokeMethod,
+                        throw new MdApplicationException(AuthorMiddleRsc.MSG_EX_PPT_NOT_INSTALLED);
+                    }
+                    #endregion
+
+                    //オブジェクトチェック
+                    Object pptPresentations = objPowerPoint.GetType().InvokeMember(
+                        "Presentations",
+                        BindingFlags.GetProperty,
                         null,
-                        pptPresentation,
+                        objPowerPoint,
                         new Object[] { }
                         );
+
+                    //プレゼンテーションファイルが開けなかった場合の判定処理を追加
+                    try
+                    {
+                        // The Open arguments are ReadOnly = false, Untitled = true and WithWindow =
+                        // false. The file must stay writable because ExtractAnimation duplicates,
+                        // edits and deletes slides in the opened copy.
+                        pptPresentation = pptPresentations.GetType().InvokeMember(
+                                "Open", BindingFlags.InvokeMethod,
+                            null,
+                            pptPresentations,
+                            new Object[] { strDestinationFilePath, MSO_FALSE, MSO_TRUE, MSO_FALSE }
+                            );
+                    }
+                    catch (System.Reflection.TargetInvocationException)
+                    {
+                        try
+                        {
+                            // pptPresentation is still null when Open throws, so this call always
+                            // fails and is swallowed; the import still ends with the open-failure
+                            // message.
+                            pptPresentation.GetType().InvokeMember(
+                                "Close", BindingFlags.InvokeMethod,
+                            null,
+                            pptPresentation,
+                            new Object[] { }
+                            );
+                        }
+                        catch
+                        {
+                            // 無視
+                        }
+
+                        throw new MdApplicationException(AuthorMiddleRsc.MSG_EX_PPT_OPEN_FAIL);
+                    }
+
+                    //アニメーション読込
+                    List<bool> animeFlag = new List<bool>();
+
+                    try
+                    {
+                        // ExtractAnimation rewrites the presentation in place: it inserts one copy of
+                        // a slide per click step and then deletes repeated copies. The slide count
+                        // read afterwards already includes these pages.
+                        animeFlag = ExtractAnimation(pptPresentation);
                     }
                     catch
                     {
-                        // 無視
+                        // Any COM error while expanding animations is reported as invalid animation
+                        // and replaces the original exception.
+                        throw new MdApplicationException(AuthorMiddleRsc.MSG_EX_PPT_INVALID_ANIMATION);
                     }
 
-                    throw new MdApplicationException(AuthorMiddleRsc.MSG_EX_PPT_OPEN_FAIL);
-                }
-
-                //アニメーション読込
-                List<bool> animeFlag = new List<bool>();
-
-                try
-                {
-                    // ExtractAnimation rewrites the presentation in place: it inserts one copy of
-                    // a slide per click step and then deletes repeated copies. The slide count
-                    // read afterwards already includes these pages.
-                    animeFlag = ExtractAnimation(pptPresentation);
-                }
-                catch
-                {
-                    // Any COM error while expanding animations is reported as invalid animation
-                    // and replaces the original exception.
-                    throw new MdApplicationException(AuthorMiddleRsc.MSG_EX_PPT_INVALID_ANIMATION);
-                }
-
-                try
-                {
                     //スライド数取得
                     Object pptSlides = pptPresentation.GetType().InvokeMember(
                     "Slides",
@@ -665,14 +667,15 @@ namespace TalviTec.MediaDEPO.Author.ProjectDataManager
                     }
 
 
-                    // Close runs only on this path; on other exceptions the presentation stays
-                    // open until the COM object is released in finally.
+                    // On this path the presentation is closed here; on any exception it is closed
+                    // in finally.
                     pptPresentation.GetType().InvokeMember(
                         "Close", BindingFlags.InvokeMethod,
                         null,
                         pptPresentation,
                         new Object[] { }
                         );
+                    pptPresentation = null;
 
                     // This is always true here, because a count of 0 has already thrown above.
                     if (pptSlideCount > 0)
@@ -702,6 +705,17 @@ namespace TalviTec.MediaDEPO.Author.ProjectDataManager
                 }
                 finally
                 {
+                    try
+                    {
+                        if (pptPresentation != null)
+                        {
+                            pptPresentation.GetType().InvokeMember("Close", BindingFlags.InvokeMethod, null, pptPresentation, new Object[] { });
+                        }
+                    }
+                    catch
+                    {
+                        // 無視
+                    }
                     try
                     {
                         // Only the root Application object is released; the child COM objects are
