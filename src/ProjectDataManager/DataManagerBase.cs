@@ -246,11 +246,12 @@ namespace TalviTec.MediaDEPO.Author.ProjectDataManager
 				/// <param name="isDirty">新しいIsDirty値</param>
 				protected void OnIsDirtyPropertyChanged(bool isDirty)
 				{
-						// The event field is read twice, so a handler removed on another thread
-						// between the check and the call can still cause a null call.
-						if (this.IsDirtyPropertyChanged != null)
+						// The event field is read once, so a handler removed on another thread cannot
+						// leave a null to call.
+						IsDirtyPropertyChangedEventHandler handler = this.IsDirtyPropertyChanged;
+						if (handler != null)
 						{
-								this.IsDirtyPropertyChanged(this, new IsDirtyPropertyChangedEventArgs(isDirty));
+								handler(this, new IsDirtyPropertyChangedEventArgs(isDirty));
 						}
 				}
 

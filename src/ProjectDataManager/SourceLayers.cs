@@ -1302,10 +1302,8 @@ namespace TalviTec.MediaDEPO.Author.ProjectDataManager
             for (int i = 0; i < _sourceLayerList.Count; i++)
             {
                 SourceLayerData tempSourceLayer = _sourceLayerList[i];
-                // Sorting is by whole seconds, because milliseconds are truncated by /1000. Ranges
-                // that start in the same second keep no set order, and the int cast overflows
-                // beyond about 24 days.
-                tempSourceLayer.SourceInfo.ValidateTimeInfoList.Sort((a, b) => {return ((int)(a.StartTime / 1000)) - ((int)(b.StartTime / 1000));});
+                // Ranges are sorted by their start, to the millisecond.
+                tempSourceLayer.SourceInfo.ValidateTimeInfoList.Sort((a, b) => {return a.StartTime.CompareTo(b.StartTime);});
 
                 if (tempSourceLayer.SourceInfo.ValidateTimeInfoList.Count == 0)
                 {

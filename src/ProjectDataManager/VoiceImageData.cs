@@ -1636,9 +1636,14 @@ namespace TalviTec.MediaDEPO.Author.ProjectDataManager
             {
                 List<ICaptureCommand> removeTagCommandList = new List<ICaptureCommand>();
 
+                // The tags of the removed page switch go with it.
                 for (int i = 0; i < this._captureCommandList.Count; i++)
                 {
-                    removeTagCommandList.Add(this._captureCommandList[i]);
+                    if (this._captureCommandList[i].Type != CaptureCommandType.Tag
+                        || ((TagCommand)this._captureCommandList[i]).ReferenceCommandId != commandId)
+                    {
+                        removeTagCommandList.Add(this._captureCommandList[i]);
+                    }
                 }
 
                 this._captureCommandList = removeTagCommandList;
@@ -1894,9 +1899,10 @@ namespace TalviTec.MediaDEPO.Author.ProjectDataManager
                         betweenTagMaxId = -1;
                     }
 
-                    // 前方コマンドの取得と再配置
-                    capCommandBetween.StartPosition = newCommandPosition;
+                    // 前方コマンドの取得と再配置 (the end moves with the start, so it is set while the
+                    // duration is still the old one)
                     capCommandBetween.EndPosition = newCommandPosition + capCommandBetween.Duration;
+                    capCommandBetween.StartPosition = newCommandPosition;
                     // A kept tag must start at least 501 ms after the repositioned page switch.
                     newCommandPosition += 500 + 1; // 位置を移動
                 }
@@ -2529,10 +2535,12 @@ namespace TalviTec.MediaDEPO.Author.ProjectDataManager
 
                 List<VoiceImagePointer> voiceImagePointerList = new List<VoiceImagePointer>();
 
-                // Restored pointers keep status, time and position, but not PointerId or Color.
+                // Restored pointers keep status, time, position, PointerId and Color.
                 foreach (VoiceImagePointer voiceImagePointer in voiceImageItem.VoiceImagePointerList)
                 {
                     VoiceImagePointer _voiceImagePointer = new VoiceImagePointer();
+                    _voiceImagePointer.PointerId = voiceImagePointer.PointerId;
+                    _voiceImagePointer.Color = voiceImagePointer.Color;
                     _voiceImagePointer.Status = voiceImagePointer.Status;
                     _voiceImagePointer.Time = voiceImagePointer.Time;
                     _voiceImagePointer.X = voiceImagePointer.X;
