@@ -77,6 +77,12 @@ namespace TalviTec.MediaDEPO.Author.Tests
             string folder = TestUtil.NewFolder();
             Assert.True(Record(new ScreenCaptureEncoder(Path.Combine(folder, "a.wmv")), Path.Combine(folder, "a.wmv")).HasVideo);
             string profile = new ScreenCaptureProfileViewer().GetProfileList()[0].FilePath;
+            using (new ScreenCaptureEncoder(Path.Combine(folder, "b.wmv"), profile))
+            {
+                // the profile's 1000 and 128 are scaled as the camera encoder scales them
+                var handler = (Dictionary<PropertyType, long>)typeof(CaptureHandler).GetField("Numbers", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+                Assert.Equal(new[] { 1000L * 1024, 128L * 1024 }, new[] { handler[PropertyType.VideoBitrate], handler[PropertyType.AudioBitrate] });
+            }
             Assert.True(Record(new ScreenCaptureEncoder(Path.Combine(folder, "b.wmv"), profile), Path.Combine(folder, "b.wmv")).HasVideo);
             MediaFileInfo withSound = Record(new ScreenAudioCaptureEncoder(Microphone, Path.Combine(folder, "c.wmv")), Path.Combine(folder, "c.wmv"));
             Assert.True(withSound.HasVideo && withSound.HasAudio);

@@ -221,15 +221,14 @@ namespace TalviTec.MediaDEPO.Author.Encode
             if (videoProfile != null)
             {
                 CaptureHandler.SetInt64Property(PropertyType.Profile, 2);
-                // This class multiplies bitrates by 1024 × 8, unlike the camera encoder's × 1024;
-                // the default 128000 audio bitrate becomes 1048576000.
-                CaptureHandler.SetInt64Property(PropertyType.VideoBitrate, (videoProfile.Bitrate*1024*8));
+                // Bitrates are scaled by 1024, as the camera encoder does.
+                CaptureHandler.SetInt64Property(PropertyType.VideoBitrate, (videoProfile.Bitrate*1024));
                 CaptureHandler.SetInt64Property(PropertyType.FrameRate, (videoProfile.FrameRate * 1000));
             }
             if (audioProfile != null)
             {
                 CaptureHandler.SetInt64Property(PropertyType.AudioFormat, audioProfile.Codec);
-                CaptureHandler.SetInt64Property(PropertyType.AudioBitrate, (audioProfile.Bitrate * 1024 * 8));
+                CaptureHandler.SetInt64Property(PropertyType.AudioBitrate, (audioProfile.Bitrate * 1024));
                 CaptureHandler.SetInt64Property(PropertyType.NumberOfChannel, (audioProfile.Channels));
                 CaptureHandler.SetInt64Property(PropertyType.SampleRate, audioProfile.SampleRate);
             }
